@@ -1,0 +1,28 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Media;
+
+namespace OBTANOR.XNA.Helper.Misc
+{
+    /// <summary>
+    /// Implement an utility class containing rendering functions.
+    /// </summary>
+    public class Rendering
+    {
+        /// <summary>
+        /// Creates a new RenderTarget2D with the size, format and multisampling of the device back buffer
+        /// </summary>
+        public static RenderTarget2D CloneRenderTarget(GraphicsDevice device, int numberLevels)
+        {        
+            // Width, height and multisampling follow the back buffer, but the surface format comes
+            // from the display mode. numberLevels is passed through as the mip level count.
+            return new RenderTarget2D (device,
+                                       device.PresentationParameters.BackBufferWidth,
+                                       device.PresentationParameters.BackBufferHeight,
+                                       numberLevels,
+                                       device.DisplayMode.Format,
+                                       device.PresentationParameters.MultiSampleType,
+                                       device.PresentationParameters.MultiSampleQuality);
+        }
+    }
+}

@@ -1,0 +1,59 @@
+#region Using Statements
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Design;
+#endregion
+
+namespace OBTANOR.XNA.Level.Skinning
+{
+    /// <summary>
+    /// Reads fields in a fixed order that must match the writer's order: clips, bind pose, inverse
+    /// bind pose, hierarchy, bone names.
+    /// </summary>
+    public class SkinningDataReader : ContentTypeReader<SkinningData>
+    {
+        protected override SkinningData Read(ContentReader input, SkinningData existingInstance)
+        {
+            IDictionary<string, AnimationClip> animationClips = input.ReadObject<IDictionary<string, AnimationClip>>();
+            IList<Matrix> bindPose = input.ReadObject<IList<Matrix>>();
+            IList<Matrix> inverseBindPose = input.ReadObject<IList<Matrix>>();
+            IList<int> skeletonHierarchy = input.ReadObject<IList<int>>();
+            IList<string> bonesName = input.ReadObject<IList<string>>();
+
+            return new SkinningData(animationClips, bindPose, inverseBindPose, skeletonHierarchy, bonesName);
+        }
+    }
+
+    public class AnimationClipReader : ContentTypeReader<AnimationClip>
+    {
+        /// <summary>
+        /// Duration comes before keyframes; changing the order breaks reading of existing content.
+        /// </summary>
+        protected override AnimationClip Read(ContentReader input, AnimationClip existingInstance)
+        {
+            TimeSpan Duration = input.ReadObject<TimeSpan>();
+            IList<Keyframe> Keyframes = input.ReadObject<IList<Keyframe>>();
+
+            return new AnimationClip(Duration, Keyframes);
+        }
+    }
+
+    public class KeyframeReader : ContentTypeReader<Keyframe>
+    {
+        /// <summary>
+        /// Reads bone index, time, then transform, in the order they were written.
+        /// </summary>
+        protected override Keyframe Read(ContentReader input, Keyframe existingInstance)
+        {
+            int bone = input.ReadObject<int>();
+            TimeSpan time = input.ReadObject<TimeSpan>();
+            Matrix transform = input.ReadObject<Matrix>();
+
+            return new Keyframe(bone, time, transform);
+        }
+    }
+
+}
