@@ -43,8 +43,8 @@ namespace MiniGolf
         protected override ModelMeshEx GetModelMeshEx(ModelMesh mm)
         {
             ModelMeshEx mesh_ex = base.GetModelMeshEx(mm);
-            // Every mesh of the arrow is marked ROTATING, on top of its base flags.
-            mesh_ex.m_type |= ModelMeshEx.TYPE.ROTATING;
+            // Every mesh of the arrow is marked rotating (custom flag 2), on top of its base flags.
+            mesh_ex.m_type |= ModelMeshEx.TYPE.CUSTOM_FLAG_2;
 
             return mesh_ex;
         }

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 
 using OBTANOR.XNA.Vibration;
-using OBTANOR.XNA.Input;
 using OBTANOR.XNA.Audio;
 using OBTANOR.XNA.Level;
 

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input;
 
 using OBTANOR.XNA.Level;
-using OBTANOR.XNA.Event;
 
 namespace MiniGolf
 {

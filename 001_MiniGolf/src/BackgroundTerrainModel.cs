@@ -47,9 +47,9 @@ namespace MiniGolf
                 if ((dynamic_model_index = FindDynamicModel(mesh.Name.ToUpper())) >= 0)
                 {
                     ModelMeshEx mex = (ModelMeshEx)mesh.Tag;
-                    // Clearing the static flag keeps this mesh out of the static set so it can be
+                    // Clearing the static flags (drawn, collided) keeps this mesh out of the static set so it can be
                     // moved or replaced at runtime.
-                    mex.m_type &= ~ModelMeshEx.TYPE.TYPE_STATIC;
+                    mex.m_type &= ~(ModelMeshEx.TYPE.VISIBLE | ModelMeshEx.TYPE.COLLIDABLE);
                     mesh.Tag = mex;
                     
                     Matrix transform = GeometryHelper.GetAbsoluteTransform(mesh.ParentBone);
@@ -60,7 +60,7 @@ namespace MiniGolf
                 else if (FindPlaceHolderMesh(mesh.Name.ToUpper()) >= 0)
                 {
                     ModelMeshEx mex = (ModelMeshEx)mesh.Tag;
-                    mex.m_type &= ~ModelMeshEx.TYPE.TYPE_STATIC;
+                    mex.m_type &= ~(ModelMeshEx.TYPE.VISIBLE | ModelMeshEx.TYPE.COLLIDABLE);
                     mesh.Tag = mex;
                 }
             }

@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Graphics;
 
 using OBTANOR.XNA.Audio;
 using OBTANOR.XNA.Screen;
-using OBTANOR.XNA.Input;
 using OBTANOR.XNA.Vibration;
 
 namespace MiniGolf

@@ -78,10 +78,10 @@ namespace MiniGolf
                     // ModelMeshEx is written back to mesh.Tag after the flags change, so the new
                     // type is stored even if it is a value type.
                     ModelMeshEx mm = (ModelMeshEx)mesh.Tag;
-                    mm.m_type |= ModelMeshEx.TYPE.AMBIENTE_SOUND;
+                    mm.m_type |= ModelMeshEx.TYPE.CUSTOM_FLAG_2;
                     // The marker mesh only gives a position; it is kept out of rendering and
                     // tagged as an ambient sound source.
-                    mm.m_type &= ~ModelMeshEx.TYPE.RENDER;
+                    mm.m_type &= ~ModelMeshEx.TYPE.VISIBLE;
                     mesh.Tag = mm;
 
                     // Save the particle effect position.                        

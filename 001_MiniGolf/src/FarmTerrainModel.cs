@@ -2,9 +2,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using OBTANOR.XNA.Level;
-using OBTANOR.XNA.Level.ModelEx;
-using OBTANOR.XNA.Physics;
-using OBTANOR.XNA.ScriptEx;
 
 namespace MiniGolf
 {

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Graphics;
 using OBTANOR.XNA.Level;
 using OBTANOR.XNA.Particles;
 using OBTANOR.XNA.Audio;
-using OBTANOR.XNA.Math;
 using OBTANOR.XNA.Screen;
 
 namespace MiniGolf
@@ -97,7 +96,7 @@ namespace MiniGolf
 
         /// <summary>
         /// Every mesh gets the same shared explosion effect instance, a damping value of 0.4 and
-        /// the PARTICLE flag.
+        /// the particle tag (custom flag 2).
         /// </summary>
         protected override void ProcessMeshes()
         {
@@ -114,7 +113,7 @@ namespace MiniGolf
                 ModelMeshEx mme = (ModelMeshEx)mm.Tag;
                 mme.m_particle_effect = explosion_particle_effect;
                 mme.m_dumping_factor = 0.4f;
-                mme.m_type |= ModelMeshEx.TYPE.PARTICLE;
+                mme.m_type |= ModelMeshEx.TYPE.CUSTOM_FLAG_2;
 
                 // Writing the value back to Tag keeps the change even if ModelMeshEx is a value
                 // type.

@@ -83,8 +83,8 @@ namespace MiniGolf
 
                     mesh_ex.m_particle_effect = splash_effect;
                     mesh_ex.m_dumping_factor = 0.4f;
-                    // TRIGGER is added to the existing type flags without clearing them.
-                    mesh_ex.m_type |= ModelMeshEx.TYPE.TRIGGER;
+                    // The trigger tag (custom flag 2) is added to the existing type flags without clearing them.
+                    mesh_ex.m_type |= ModelMeshEx.TYPE.CUSTOM_FLAG_2;
 
                     // Reassigning the tag writes back the changed mesh data.
                     mm.Tag = mesh_ex;

@@ -9,13 +9,10 @@ using Microsoft.Xna.Framework.Input;
 
 
 using OBTANOR.XNA.Menu;
-using OBTANOR.XNA.Forms;
 using OBTANOR.XNA.Audio;
 using OBTANOR.XNA.Screen;
-using OBTANOR.XNA.Input;
 using OBTANOR.XNA.Vibration;
 using OBTANOR.XNA.IO;
-using OBTANOR.XNA.Math;
 using System.IO;
 using Microsoft.Xna.Framework.Storage;
 

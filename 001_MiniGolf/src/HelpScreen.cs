@@ -8,8 +8,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using OBTANOR.XNA.Input;
-using OBTANOR.XNA.File;
 using OBTANOR.XNA.Audio;
 using OBTANOR.XNA.Vibration;
 

@@ -172,8 +172,8 @@ namespace MiniGolf
                 if (mesh.Name.ToUpper().StartsWith("OCEAN_SF"))
                 {
                     ModelMeshEx mm = (ModelMeshEx)mesh.Tag;
-                    mm.m_type |= ModelMeshEx.TYPE.AMBIENTE_SOUND;
-                    mm.m_type &= ~ModelMeshEx.TYPE.RENDER;                    
+                    mm.m_type |= ModelMeshEx.TYPE.CUSTOM_FLAG_2;
+                    mm.m_type &= ~ModelMeshEx.TYPE.VISIBLE;                    
                     mesh.Tag = mm;
 
                     // Save the audio effect position.                        
@@ -192,8 +192,8 @@ namespace MiniGolf
                     if (mesh.Name.ToUpper().StartsWith("VULCAN_SMOKE"))
                     {
                         ModelMeshEx mm = (ModelMeshEx)mesh.Tag;
-                        mm.m_type |= ModelMeshEx.TYPE.AMBIENTE_SOUND;
-                        mm.m_type &= ~ModelMeshEx.TYPE.RENDER;
+                        mm.m_type |= ModelMeshEx.TYPE.CUSTOM_FLAG_2;
+                        mm.m_type &= ~ModelMeshEx.TYPE.VISIBLE;
                         mesh.Tag = mm;
 
                         // Save the particle effect position.                        

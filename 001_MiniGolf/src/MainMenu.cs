@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using OBTANOR.XNA.Audio;
-using OBTANOR.XNA.Controller;
 using OBTANOR.XNA.Particles;
 using OBTANOR.XNA.Screen;
 using OBTANOR.XNA.Menu;

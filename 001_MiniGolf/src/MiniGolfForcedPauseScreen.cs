@@ -76,7 +76,7 @@ namespace MiniGolf
         private void VoidObject_GamePadButtonPressed(object sender, VoidScreenObject.GamePadButtonPressedEventArgs e)
         {
             // Button presses are accepted only during these transition phases.
-            if (m_phase != PHASE.START_TRANSITION && m_phase != PHASE.MIDDLE_TRANSITION && m_phase != PHASE.EXIT_TRANSITION)
+            if (m_phase != PHASE.ENTER_TRANSITION && m_phase != PHASE.RUNNING && m_phase != PHASE.EXIT_TRANSITION)
             {
                 return;
             }

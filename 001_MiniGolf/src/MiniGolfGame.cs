@@ -16,7 +16,6 @@ using Microsoft.Xna.Framework.Storage;
 using OBTANOR.XNA.Helper.Misc;
 using OBTANOR.XNA.Screen;
 using OBTANOR.XNA.IO;
-using OBTANOR.XNA.Math;
 using OBTANOR.XNA.Level;
 using OBTANOR.XNA.Vibration;
 using OBTANOR.XNA.Audio;
@@ -50,7 +49,7 @@ namespace MiniGolf
 		private MiniGolfSavedGameData m_saved_game_data = new MiniGolfSavedGameData();
 
 		private XmlFileSerializer<MiniGolfGameData> m_game_data_serializer = new XmlFileSerializer<MiniGolfGameData>("Data\\game_defs.xml");
-		private MiniGolfGameData m_game_data = null;
+		private MiniGolfGameData m_game_data = default(MiniGolfGameData);
 
 		private int m_curr_saved_game_index = 0;
 
@@ -169,7 +168,7 @@ namespace MiniGolf
 		private StorageDevice m_storage_device = null;
 		private StorageContainer m_storage_container = null;
 
-		private PHASE m_phase = PHASE.INIT;
+		private PHASE m_phase = PHASE.INIT_SHOW_LOGO;
 
 		private PHASE m_recovery_forced_pause_phase;
 		private Screen m_recovery_forced_pause_screen;
@@ -698,6 +697,9 @@ namespace MiniGolf
 
 		private void graphics_PreparingDeviceSettings(object sender , PreparingDeviceSettingsEventArgs e)
 		{
+			// Multisampling asks for as many samples as can be; many GL drivers refuse more than 4.
+			if ( e.GraphicsDeviceInformation.PresentationParameters.MultiSampleCount > 4 )
+				e.GraphicsDeviceInformation.PresentationParameters.MultiSampleCount = 4;
 		}
 
 		protected override void Initialize()
@@ -858,8 +860,8 @@ namespace MiniGolf
 		{
 			// Real time is used instead of game time. With IsFixedTimeStep off, the screens get
 			// the actual time passed between frames.
-			long totalMillisec = ( long )gameTime.TotalRealTime.TotalMilliseconds;
-			long elapsedMillisec = ( long )gameTime.ElapsedRealTime.TotalMilliseconds;
+			long totalMillisec = ( long )gameTime.TotalGameTime.TotalMilliseconds;
+			long elapsedMillisec = ( long )gameTime.ElapsedGameTime.TotalMilliseconds;
 
 			UpdateGameLogic( totalMillisec , elapsedMillisec );
 
@@ -1705,8 +1707,8 @@ namespace MiniGolf
 		protected override void Draw(GameTime gameTime)
 		{
 			// Render the screen.
-			long totalMillisec = ( long )gameTime.TotalRealTime.TotalMilliseconds;
-			long elapsedMillisec = ( long )gameTime.ElapsedRealTime.TotalMilliseconds;
+			long totalMillisec = ( long )gameTime.TotalGameTime.TotalMilliseconds;
+			long elapsedMillisec = ( long )gameTime.ElapsedGameTime.TotalMilliseconds;
 
 			if ( m_activeScreen != null )
 			{

@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 
 using Microsoft.Xna.Framework;
 
-using OBTANOR.XNA.Helper.Serializer;
 
 namespace MiniGolf
 {
@@ -41,17 +40,6 @@ namespace MiniGolf
     public DateTime last_played_date;
     public List<MiniGolfSavedThemeStageData> stage_list;
   };
-
-  [Serializable()]
-  public struct MiniGolfThemeStageData
-  {
-    public string id;
-    public string name;
-    public string file_name;
-
-    public int hole_par_shoots_num;
-    public int hole_max_shoots_num;
-  }
 
   [Serializable()]
   public struct MiniGolfSavedThemeStageData

@@ -9,8 +9,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using OBTANOR.XNA.Input;
-using OBTANOR.XNA.File;
 using OBTANOR.XNA.Audio;
 using OBTANOR.XNA.Vibration;
 
@@ -130,8 +128,8 @@ namespace MiniGolf
             // them rather than being overwritten.
             base.SetupDefValues();            
             m_music_cue_name = "Music_Title";
-            m_transition_effect_type = TRANSITION_EFFECT.BAND;
-            m_wipe_effect_type = WIPE_EFFECT_TYPE.GENERAL;
+            m_transition_effect_type = TRANSITION_EFFECT.WIPE;
+            m_wipe_effect_type = WIPE_EFFECT_TYPE.RANDOM;
             m_wipe_background_texture_name = "wipe_effect_background";
         }
 
@@ -193,7 +191,7 @@ namespace MiniGolf
         void m_quit_button_Selected(object sender, EventArgs e)
         {
             // wipeエフェクトしてない時か無表示状態の時のみのみ処理
-            if (m_phase != PHASE.WIPE && m_phase != PHASE.ENTER && m_phase != PHASE.SHOW)
+            if (m_phase != PHASE.START_ENTER_TRANSITION && m_phase != PHASE.ENTER_TRANSITION && m_phase != PHASE.RUNNING)
                 return;
             // The choice is stored and acted on only after the exit transition ends, in OnExited.
             m_pressed_button = BUTTONS.QUIT;
@@ -208,7 +206,7 @@ namespace MiniGolf
         void m_back_button_Selected(object sender, EventArgs e)
         {
             // wipeエフェクトしてない時か無表示状態の時のみのみ処理
-            if (m_phase != PHASE.WIPE && m_phase != PHASE.ENTER && m_phase != PHASE.SHOW)
+            if (m_phase != PHASE.START_ENTER_TRANSITION && m_phase != PHASE.ENTER_TRANSITION && m_phase != PHASE.RUNNING)
                 return;
 
             // Backing out of the pause menu counts as resuming play, not as leaving to another
@@ -225,7 +223,7 @@ namespace MiniGolf
         void m_accept_button_Selected(object sender, EventArgs e)
         {
             // wipeエフェクトしてない時か無表示状態の時のみのみ処理
-            if (m_phase != PHASE.WIPE && m_phase != PHASE.ENTER && m_phase != PHASE.SHOW)
+            if (m_phase != PHASE.START_ENTER_TRANSITION && m_phase != PHASE.ENTER_TRANSITION && m_phase != PHASE.RUNNING)
                 return;
 
             // Every menu item starts the exit transition; the item picked decides only which event

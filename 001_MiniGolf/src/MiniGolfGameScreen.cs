@@ -22,29 +22,30 @@ namespace MiniGolf
         public PlayerIndex PlayerIndex { set { Level.PlayerIndex = value; } }
 
         /// <summary>
-        /// Restart is handled inside the screen; exit, pause and completion are passed on to
-        /// subscribers, and other statuses are ignored.
+        /// Restart is handled inside the screen: the end of the out-of-bounds sequence restarts the
+        /// hole; exit, pause and completion are passed on to subscribers, and other statuses are
+        /// ignored.
         /// </summary>
         void m_level_LevelStatusChanged(object sender, Level.LevelStatusChangedEventArgs e)
         {
             switch (e.Status)
             {
-                case OBTANOR.XNA.Level.Level.STATUS.STATUS_EXIT:
+                case OBTANOR.XNA.Level.Level.STATUS.EXITED:
                     {
                         OnExitLevel();
                         break;
                     }
-                case OBTANOR.XNA.Level.Level.STATUS.STATUS_PAUSED:
+                case OBTANOR.XNA.Level.Level.STATUS.STOPPED:
                     {
                         OnPausedLevel();
                         break;
                     }
-                case OBTANOR.XNA.Level.Level.STATUS.STATUS_COMPLETED:
+                case OBTANOR.XNA.Level.Level.STATUS.COMPLETED:
                     {
                         OnCompleteLevel();
                         break;
                     }
-                case OBTANOR.XNA.Level.Level.STATUS.STATUS_RESTARTED:
+                case OBTANOR.XNA.Level.Level.STATUS.OUT_OF_WORLD:
                     {
                         Level.Restart();
                         break;

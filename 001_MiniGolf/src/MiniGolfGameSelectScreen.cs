@@ -146,8 +146,8 @@ namespace MiniGolf
         {
             base.SetupDefValues();
             m_music_cue_name = "Music_Title";
-            m_transition_effect_type = TRANSITION_EFFECT.SLIDE_LR;
-            m_wipe_effect_type = WIPE_EFFECT_TYPE.N_CLOCKWISE;
+            m_transition_effect_type = TRANSITION_EFFECT.WIPE;
+            m_wipe_effect_type = WIPE_EFFECT_TYPE.WIPE_SPIRAL;
             m_wipe_background_texture_name = "wipe_effect_background";
         }
 
@@ -422,7 +422,7 @@ namespace MiniGolf
         {
             // Input is taken only while the screen is normal or in a transition; the same guard is
             // on every button.
-            if (m_phase != PHASE.NORMAL && m_phase != PHASE.SLIDING_TRANSITION && m_phase != PHASE.FADING_TRANSITION)
+            if (m_phase != PHASE.RUNNING && m_phase != PHASE.ENTER_TRANSITION && m_phase != PHASE.START_ENTER_TRANSITION)
                 return;
 
             m_pressed_button = BUTTONS.BACK;
@@ -432,7 +432,7 @@ namespace MiniGolf
 
         private void m_accept_button_Selected(object sender, EventArgs e)
         {
-            if (m_phase != PHASE.NORMAL && m_phase != PHASE.SLIDING_TRANSITION && m_phase != PHASE.FADING_TRANSITION)
+            if (m_phase != PHASE.RUNNING && m_phase != PHASE.ENTER_TRANSITION && m_phase != PHASE.START_ENTER_TRANSITION)
                 return;
 
             m_pressed_button = BUTTONS.SELECT;
@@ -442,7 +442,7 @@ namespace MiniGolf
 
         private void m_delete_button_Selected(object sender, EventArgs e)
         {
-            if (m_phase != PHASE.NORMAL && m_phase != PHASE.SLIDING_TRANSITION && m_phase != PHASE.FADING_TRANSITION)
+            if (m_phase != PHASE.RUNNING && m_phase != PHASE.ENTER_TRANSITION && m_phase != PHASE.START_ENTER_TRANSITION)
                 return;
 
             m_pressed_button = BUTTONS.DELETE_STAGE;
@@ -465,7 +465,7 @@ namespace MiniGolf
 
         private void m_quit_button_Selected(object sender, EventArgs e)
         {
-            if (m_phase != PHASE.NORMAL && m_phase != PHASE.SLIDING_TRANSITION && m_phase != PHASE.FADING_TRANSITION)
+            if (m_phase != PHASE.RUNNING && m_phase != PHASE.ENTER_TRANSITION && m_phase != PHASE.START_ENTER_TRANSITION)
                 return;
 
             m_pressed_button = BUTTONS.QUIT;

@@ -1217,14 +1217,14 @@ namespace MiniGolf
                     }//if
                     break;
 
-                case STATUS.STARTED:
+                case STATUS.START_RUNNING:
                     m_camera.Reset();
                     m_camera.Distance = m_zoom;
                     m_camera.PositionAngle = MathHelper.ToRadians(43.5f);
                     m_camera.TargetOffset = -2 * OVERALL_SCALE;
                     break;
 
-                case STATUS.CAMERA_TARGET_COMPLETED:
+                case STATUS.COMPLETED:
                     m_shoot_model.Visible = false;
                     m_targetAudioEffect.Stop();
                     m_audio_manager.PlayMusic("Music_Win");
@@ -1308,10 +1308,10 @@ namespace MiniGolf
 
             switch (m_status)
             {
-                case STATUS.CAMERA_TOUR:
+                case STATUS.CAMERA_TOUR_WAIT_END:
                     break;
 
-                case STATUS.READY:
+                case STATUS.CAMERA_TOUR_WAIT_END_DELAY:
                     break;
 
                 case STATUS.COMPLETED:
@@ -1319,34 +1319,34 @@ namespace MiniGolf
 
                 default:
                     sprite_batch.Draw(m_timeBackgroundTexture, m_timeBackgroundRect,
-                                      Microsoft.Xna.Framework.Graphics.Color.White);
+                                      Color.White);
 
                     sprite_batch.DrawString(this.m_barSpriteFont, m_timeText, m_timeTextPos,
-                                          Microsoft.Xna.Framework.Graphics.Color.Blue);
+                                          Color.Blue);
 
                     sprite_batch.DrawString(this.m_barSmallSpriteFont, m_maxTimeText, m_maxTimeTextPos,
-                                      Microsoft.Xna.Framework.Graphics.Color.Red);
+                                      Color.Red);
 
                     sprite_batch.Draw(m_shootsBackgroundTexture, m_shootsBackgroundRect,
-                                      Microsoft.Xna.Framework.Graphics.Color.White);
+                                      Color.White);
 
                     sprite_batch.DrawString(this.m_barSpriteFont, m_shootsText, m_shootsTextPos,
-                                          Microsoft.Xna.Framework.Graphics.Color.Blue);
+                                          Color.Blue);
 
                     sprite_batch.DrawString(this.m_barSmallSpriteFont, m_maxShootsText, m_maxShootsTextPos,
-                                      Microsoft.Xna.Framework.Graphics.Color.Red);
+                                      Color.Red);
 
                     sprite_batch.Draw(m_scoreBackgroundTexture, m_scoreBackgroundRect,
-                                      Microsoft.Xna.Framework.Graphics.Color.White);
+                                      Color.White);
 
                     sprite_batch.DrawString(this.m_barSpriteFont, m_scoreText, m_scoreTextPos,
-                                          Microsoft.Xna.Framework.Graphics.Color.Blue);
+                                          Color.Blue);
 
                     sprite_batch.Draw(m_radarBackgroundTexture, m_radarBackgroundRect,
-                                                        Microsoft.Xna.Framework.Graphics.Color.White);
+                                                        Color.White);
                     
                     sprite_batch.Draw(m_radarFlagTexture, m_radarFlagRect,
-                                                        Microsoft.Xna.Framework.Graphics.Color.White);
+                                                        Color.White);
 
                     switch (m_shoot_status)
                     {
@@ -1354,29 +1354,29 @@ namespace MiniGolf
                         case SHOOT_STATUS.WAIT_FOR_SHOOT:
 
                             sprite_batch.Draw(m_trasl_background_texture, m_trasl_backgroud_rect,
-                                              Microsoft.Xna.Framework.Graphics.Color.White);
+                                              Color.White);
 
                             sprite_batch.Draw(m_strength_arrow_texture, m_strength_arrow_dest_rect,
                                               m_strength_arrow_src_rect,
-                                              Microsoft.Xna.Framework.Graphics.Color.White);
+                                              Color.White);
                             break;
                     }//switch
 
                     // This check sits inside the default branch, so the out-of-bounds panel and
-                    // skip button appear only in statuses other than CAMERA_TOUR, READY and
+                    // skip button appear only in statuses other than the tour, its end delay and
                     // COMPLETED.
-                    if (m_status == STATUS.OUT_OF_WORLD_ANIMATION)
+                    if (m_status == STATUS.OUT_OF_WORLD_WAIT_END)
                     {
                         sprite_batch.Draw(m_outOfWorldBackgroundTexture, m_outOfBoundsBackgroundRect,
-                                          Microsoft.Xna.Framework.Graphics.Color.White);
+                                          Color.White);
 
                         sprite_batch.Draw(m_animationSkipTexture, m_animationSkipRect,
-                                          Microsoft.Xna.Framework.Graphics.Color.White);
+                                          Color.White);
                     }//if
-                    else if (m_status == STATUS.CAMERA_PLAYING)
+                    else if (m_status == STATUS.COMPLETED_WAIT_END)
                     {
                         sprite_batch.Draw(m_animationSkipTexture, m_animationSkipRect,
-                                          Microsoft.Xna.Framework.Graphics.Color.White);
+                                          Color.White);
                     }//if
                     break;
 
@@ -1441,9 +1441,9 @@ namespace MiniGolf
             {
                 // Target reached: the animation deadline is set to the clip length plus one
                 // second. The club is moved to the hole and plays the target clip, and the level
-                // moves to CAMERA_PLAYING. The second DynamicTranslation assignment is the one
+                // moves to COMPLETED_WAIT_END. The second DynamicTranslation assignment is the one
                 // that stays in effect.
-                case STATUS.TARGET_COMPLETED:
+                case STATUS.COMPLETED_START:
                     m_currentAnimationTout = totalMillisec + m_shoot_model.ClipDuration(TARGET_CLIP) + TARGET_ANIMATION_DELAY;
                     m_zoom = START_ZOOM * 1.2F;
                     m_shooter_trasl = 0;
@@ -1455,7 +1455,7 @@ namespace MiniGolf
                     m_shoot_model.StartClip(TARGET_CLIP, false, true);
                     m_targetAudioEffect.AddEvent(m_sphere.BoundingSphere.Center, Microsoft.Xna.Framework.Vector3.Zero, Microsoft.Xna.Framework.Vector3.Zero);
 
-                    Status = STATUS.CAMERA_PLAYING;
+                    Status = STATUS.COMPLETED_WAIT_END;
 
                     m_shoot_model.DynamicTranslation = m_terrain.TargetPos;
                     m_shootIndicator.Offset = m_shoot_model.DynamicTranslation + Microsoft.Xna.Framework.Vector3.UnitY * SHOOT_INDICATOR_UP_OFFSET;
@@ -1463,16 +1463,16 @@ namespace MiniGolf
                     m_shoot_status = SHOOT_STATUS.TARGET;
                     break;
 
-                case STATUS.CAMERA_PLAYING:
+                case STATUS.COMPLETED_WAIT_END:
                     // The level leaves the target camera sequence only after the deadline passes,
                     // or earlier through the skip button.
                     if (m_currentAnimationTout < totalMillisec)
                     {
-                        Status = STATUS.CAMERA_TARGET_COMPLETED;
+                        Status = STATUS.COMPLETED;
                     }//if                                    
                     break;
 
-                case STATUS.MUSIC_COMPLETED:
+                case STATUS.OUT_OF_WORLD_START:
                     // Out of bounds: the club plays the out-of-world clip at the last shot
                     // position while the camera flies there. The shot state is set to
                     // RESTORE_TO_START so the club stays visible and the ball stays frozen.
@@ -1490,22 +1490,22 @@ namespace MiniGolf
 
                     m_shoot_model.StartClip(OUT_OF_WORLD_CLIP, false, true);
                     m_outOfWorldAudioEffect.AddEvent(m_sphere.BoundingSphere.Center, Microsoft.Xna.Framework.Vector3.Zero, Microsoft.Xna.Framework.Vector3.Zero);
-                    Status = STATUS.OUT_OF_WORLD_ANIMATION;
+                    Status = STATUS.OUT_OF_WORLD_WAIT_END;
                     m_shoot_status = SHOOT_STATUS.RESTORE_TO_START;
                     break;
 
 
-                case STATUS.OUT_OF_WORLD_ANIMATION:
+                case STATUS.OUT_OF_WORLD_WAIT_END:
                     // The ball is set back on the tee every frame until the animation deadline
                     // passes.
                     m_sphere.Position = m_terrain.StartPos + Microsoft.Xna.Framework.Vector3.Up * m_sphere.Radius;
                     if (m_currentAnimationTout < totalMillisec)
                     {
-                        Status = STATUS.OUT_OF_WORLD_COMPLETED;
+                        Status = STATUS.OUT_OF_WORLD;
                     }//if                                    
                     break;
 
-                case STATUS.OUT_OF_WORLD_COMPLETED:
+                case STATUS.OUT_OF_WORLD:
                     m_outOfWorldAudioEffect.Stop();
                     m_shoot_model.Visible = false;
                     break;
@@ -1543,7 +1543,7 @@ namespace MiniGolf
             {
                 switch (Status)
                 {
-                    case STATUS.PAUSED:
+                    case STATUS.STOPPED:
                         Continue();
                         break;
 
@@ -1561,14 +1561,14 @@ namespace MiniGolf
                 {
                     switch (m_status)
                     {
-                        case STATUS.OUT_OF_WORLD_ANIMATION:
-                            Status = STATUS.OUT_OF_WORLD_COMPLETED;
+                        case STATUS.OUT_OF_WORLD_WAIT_END:
+                            Status = STATUS.OUT_OF_WORLD;
                             m_shoot_model.StopClips();
                             m_outOfWorldAudioEffect.Stop();
                             break;
 
-                        case STATUS.CAMERA_PLAYING:
-                            Status = STATUS.CAMERA_TARGET_COMPLETED;
+                        case STATUS.COMPLETED_WAIT_END:
+                            Status = STATUS.COMPLETED;
                             m_shoot_model.StopClips();
                             m_outOfWorldAudioEffect.Stop();
                             break;
@@ -1793,7 +1793,7 @@ namespace MiniGolf
 
             switch (m_status)
             {
-                case STATUS.CAMERA_PLAYING:
+                case STATUS.COMPLETED_WAIT_END:
                     newPosition = m_terrain.TargetPos;
                     newSpeed = newPosition - m_camera.Position;
 
@@ -1805,7 +1805,7 @@ namespace MiniGolf
                                           newSpeed, newPosition);
                     break;
 
-                case STATUS.OUT_OF_WORLD_ANIMATION:
+                case STATUS.OUT_OF_WORLD_WAIT_END:
                     // During the out-of-bounds animation the camera flies toward the last shot
                     // position at RESTORE_TO_START_CAMERA_SPEED. During the target sequence it
                     // flies toward the hole at TARGET_COMPLETED_CAMERA_SPEED.
@@ -1894,7 +1894,7 @@ namespace MiniGolf
                 }//if
                 else
                 {
-                    Status = STATUS.CAMERA_TOUR;
+                    Status = STATUS.CAMERA_TOUR_START;
                 }//if
 
                 // Every start and restart begins with the club drawn back halfway.
@@ -2145,12 +2145,12 @@ namespace MiniGolf
         override protected void OnCollisionsHits(OBTANOR.XNA.Level.ModelEx.COLLISION_TYPE collision_type)
         {            
             base.OnCollisionsHits(collision_type);
-            // A PERFECT hit during play takes the same MUSIC_COMPLETED route as the seek giving
+            // Leaving the limits during play takes the same OUT_OF_WORLD_START route as the seek giving
             // up, which starts the out-of-bounds animation.
-            if (collision_type == OBTANOR.XNA.Level.ModelEx.COLLISION_TYPE.PERFECT &&
+            if (collision_type == OBTANOR.XNA.Level.ModelEx.COLLISION_TYPE.EXTERNAL_LIMITS &&
                 Status == STATUS.RUNNING)
             {
-                Status = STATUS.MUSIC_COMPLETED;
+                Status = STATUS.OUT_OF_WORLD_START;
             }//if
         }//OnCollisionsHits
 
@@ -2204,10 +2204,10 @@ namespace MiniGolf
                     Microsoft.Xna.Framework.Matrix.CreateRotationY(m_seek_shooter_rot_angle);
             // The counter is compared before it is incremented, so the give-up branch fires on the
             // 362nd step, after slightly more than a full turn without a free angle. Setting
-            // MUSIC_COMPLETED sends the level into the out-of-bounds sequence handled in DoUpdate.
+            // OUT_OF_WORLD_START sends the level into the out-of-bounds sequence handled in DoUpdate.
             if (m_seek_shooter_count++ > SEEK_SHOOTER_ROT_STEPS)
             {
-                Status = STATUS.MUSIC_COMPLETED;
+                Status = STATUS.OUT_OF_WORLD_START;
             }
         }
     } //MiniGolfLevel

@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Input;
 using OBTANOR.XNA.Vibration;
 using OBTANOR.XNA.Audio;
 using OBTANOR.XNA.Screen;
-using OBTANOR.XNA.Controller;
 
 namespace MiniGolf
 {
@@ -94,7 +93,7 @@ namespace MiniGolf
             base.SetupDefValues();
             this.m_music_cue_name = "Music_Title";
             this.m_transition_effect_type = Screen.TRANSITION_EFFECT.WIPE;
-            this.m_wipe_effect_type = Screen.WIPE_EFFECT_TYPE.MOVE_LEFT_WINDOW;
+            this.m_wipe_effect_type = Screen.WIPE_EFFECT_TYPE.WIPE_DISSOLVE;
             this.m_wipe_background_texture_name = "wipe_effect_background";
         }
 
@@ -161,9 +160,9 @@ namespace MiniGolf
         {
             // Input is ignored outside the entering and running phases, so a press during exit
             // cannot start the transition again.
-            if (this.m_phase != PHASE.ENTERING_END &&
+            if (this.m_phase != PHASE.ENTER_TRANSITION &&
                 this.m_phase != PHASE.RUNNING &&
-                this.m_phase != PHASE.ENTERING_START)
+                this.m_phase != PHASE.START_ENTER_TRANSITION)
                 return;
 
             // Back ends in the same QUIT outcome as the quit button.
@@ -173,9 +172,9 @@ namespace MiniGolf
 
         private void m_accept_button_Selected(object sender, System.EventArgs e)
         {
-            if (this.m_phase != PHASE.ENTERING_END &&
+            if (this.m_phase != PHASE.ENTER_TRANSITION &&
                 this.m_phase != PHASE.RUNNING &&
-                this.m_phase != PHASE.ENTERING_START)
+                this.m_phase != PHASE.START_ENTER_TRANSITION)
                 return;
 
             // The menu's current item decides which action runs once the exit transition finishes.
@@ -211,7 +210,7 @@ namespace MiniGolf
         {
             // Quit is accepted only in ENTERING_END, a narrower set of phases than accept and
             // back.
-            if (this.m_phase != PHASE.ENTERING_END)
+            if (this.m_phase != PHASE.ENTER_TRANSITION)
                 return;
 
             this.m_pressed_button = BUTTONS.QUIT;

@@ -9,8 +9,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using OBTANOR.XNA.Input;
-using OBTANOR.XNA.File;
 using OBTANOR.XNA.Audio;
 using OBTANOR.XNA.Vibration;
 
@@ -105,8 +103,8 @@ namespace MiniGolf
             // Base defaults come first so the values below override them.
             base.SetupDefValues();            
             m_music_cue_name = "Music_Title";
-            m_transition_effect_type = TRANSITION_EFFECT.BAND;
-            m_wipe_effect_type = WIPE_EFFECT_TYPE.GENERAL;
+            m_transition_effect_type = TRANSITION_EFFECT.WIPE;
+            m_wipe_effect_type = WIPE_EFFECT_TYPE.RANDOM;
             m_wipe_background_texture_name = "wipe_effect_background";
         }
 
@@ -163,7 +161,7 @@ namespace MiniGolf
         void m_quit_button_Selected(object sender, EventArgs e)
         {
             // wipeエフェクトしてない時か無表示状態の時のみのみ処理
-            if (m_phase != PHASE.WIPE && m_phase != PHASE.ENTER && m_phase != PHASE.SHOW)
+            if (m_phase != PHASE.START_ENTER_TRANSITION && m_phase != PHASE.ENTER_TRANSITION && m_phase != PHASE.RUNNING)
                 return;
             m_pressed_button = BUTTONS.QUIT;
             StartExitTransition();
@@ -177,7 +175,7 @@ namespace MiniGolf
         void m_back_button_Selected(object sender, EventArgs e)
         {
             // wipeエフェクトしてない時か無表示状態の時のみのみ処理
-            if (m_phase != PHASE.WIPE && m_phase != PHASE.ENTER && m_phase != PHASE.SHOW)
+            if (m_phase != PHASE.START_ENTER_TRANSITION && m_phase != PHASE.ENTER_TRANSITION && m_phase != PHASE.RUNNING)
                 return;
 
             // Only the choice is recorded here; the Back event is raised in OnExited once the

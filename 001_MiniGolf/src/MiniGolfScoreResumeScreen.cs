@@ -160,8 +160,8 @@ namespace MiniGolf
 			base.SetupDefValues();
 
 			m_music_cue_name = "Music_Title";
-			m_transition_effect_type = TRANSITION_EFFECT.ANIMATION;
-			m_wipe_effect_type = WIPE_EFFECT_TYPE.FADE;
+			m_transition_effect_type = TRANSITION_EFFECT.WIPE;
+			m_wipe_effect_type = WIPE_EFFECT_TYPE.WIPE_DISSOLVE;
 			m_wipe_background_texture_name = "wipe_effect_background";
 		}
 
@@ -219,7 +219,7 @@ namespace MiniGolf
         private void m_quit_button_Selected(object sender, EventArgs e)
         {
 			// Quit is honoured only during these transition phases.
-			if (m_phase != PHASE.START_TRANSITION && m_phase != PHASE.MIDDLE_TRANSITION && m_phase != PHASE.EXIT_TRANSITION)
+			if (m_phase != PHASE.ENTER_TRANSITION && m_phase != PHASE.RUNNING && m_phase != PHASE.EXIT_TRANSITION)
 			{
 				return;
 			}

@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Input;
 using OBTANOR.XNA;
 using OBTANOR.XNA.Audio;
 using OBTANOR.XNA.Screen;
-using OBTANOR.XNA.Utility;
 using OBTANOR.XNA.Vibration;
 
 namespace MiniGolf
@@ -182,9 +181,9 @@ namespace MiniGolf
             base.SetupDefValues();
 
             m_music_cue_name = "Music_Title";
-            m_transition_effect_type = TRANSITION_EFFECT.TYPE_FADE_IN_OUT;
+            m_transition_effect_type = TRANSITION_EFFECT.WIPE;
 
-            m_wipe_effect_type = WIPE_EFFECT_TYPE.TYPE_FADE_IN_OUT;
+            m_wipe_effect_type = WIPE_EFFECT_TYPE.WIPE_DISSOLVE;
             m_wipe_background_texture_name = "wipe_effect_background";
         }
 
@@ -267,7 +266,7 @@ namespace MiniGolf
         {
             // The button is handled only in these phases. It records which button was pressed and
             // leaves the action to OnExited, after the transition ends.
-            if (m_phase == PHASE.WIPE_OUT || m_phase == PHASE.EXIT_TRANSITION || m_phase == PHASE.ENTER_TRANSITION)
+            if (m_phase == PHASE.RUNNING || m_phase == PHASE.EXIT_TRANSITION || m_phase == PHASE.ENTER_TRANSITION)
             {
                 m_pressed_button = BUTTONS.QUIT;
                 StartExitTransition();
@@ -446,7 +445,7 @@ namespace MiniGolf
 
         void m_back_button_Selected(object sender, EventArgs e)
         {
-            if (m_phase == PHASE.WIPE_OUT || m_phase == PHASE.EXIT_TRANSITION || m_phase == PHASE.ENTER_TRANSITION)
+            if (m_phase == PHASE.RUNNING || m_phase == PHASE.EXIT_TRANSITION || m_phase == PHASE.ENTER_TRANSITION)
             {
                 m_pressed_button = BUTTONS.BACK;
                 StartExitTransition();
@@ -455,7 +454,7 @@ namespace MiniGolf
 
         void m_accept_button_Selected(object sender, EventArgs e)
         {
-            if (m_phase == PHASE.WIPE_OUT || m_phase == PHASE.EXIT_TRANSITION || m_phase == PHASE.ENTER_TRANSITION)
+            if (m_phase == PHASE.RUNNING || m_phase == PHASE.EXIT_TRANSITION || m_phase == PHASE.ENTER_TRANSITION)
             {
                 m_pressed_button = BUTTONS.START_STAGE;
                 StartExitTransition();

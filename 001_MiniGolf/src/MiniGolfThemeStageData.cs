@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using Microsoft.Xna.Framework;
 
-using OBTANOR.XNA.Math;
 
 namespace MiniGolf
 {

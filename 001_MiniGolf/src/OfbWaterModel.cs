@@ -22,8 +22,8 @@ namespace MiniGolf
                 ModelMeshEx meshEx = (ModelMeshEx)mesh.Tag;
 
 				meshEx.m_dumping_factor = 0.4f;
-				// The OR keeps the mesh's existing type flags and adds bump-only on top.
-				meshEx.m_type |= ModelMeshEx.TYPE.ONLY_FOR_BUMPING;
+				// The OR keeps the mesh's existing type flags and adds the bump-only tag (custom flag 2) on top.
+				meshEx.m_type |= ModelMeshEx.TYPE.CUSTOM_FLAG_2;
 
 				mesh.Tag = meshEx;
 			}

@@ -41,8 +41,8 @@ namespace MiniGolf
                     // ポリゴンは両面に
                     model_mesh_ex.m_cull_mode = CullMode.None;
 
-                    // Clears only the IGNORE_COLLISION flag and keeps every other flag in m_type.
-                    model_mesh_ex.m_type &= ~OBTANOR.XNA.Level.ModelMeshEx.TYPE.IGNORE_COLLISION;
+                    // Clears only the ignore-collision tag (custom flag 2) and keeps every other flag in m_type.
+                    model_mesh_ex.m_type &= ~OBTANOR.XNA.Level.ModelMeshEx.TYPE.CUSTOM_FLAG_2;
 
                     // Assigned back to the Tag, so the change holds even if ModelMeshEx is a value
                     // type.

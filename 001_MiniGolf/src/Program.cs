@@ -10,6 +10,8 @@ namespace MiniGolf
             // Disposing the game releases graphics and content resources when Run returns.
             using (MiniGolfGame game = new MiniGolfGame())
             {
+                // The pad is a virtual one driven from the keyboard (stubs/VirtualGamePad.cs).
+                Stubs.VirtualGamePad.Attach(game);
                 game.Run();
             }
         }

@@ -104,7 +104,7 @@ namespace MiniGolf
                 if (mesh.Name.ToUpper() == TerrainTag.m_startName)
                 {
                     ModelMeshEx mex  =(ModelMeshEx)mesh.Tag;
-                    mex.m_type &= ~ModelMeshEx.TYPE.TYPE_STATIC;
+                    mex.m_type &= ~(ModelMeshEx.TYPE.VISIBLE | ModelMeshEx.TYPE.COLLIDABLE);
                     mesh.Tag = mex;
 
                     m_startPos = Vector3.Transform(mesh.BoundingSphere.Center,m_bones_transforms[mesh.ParentBone.Index]);
@@ -116,7 +116,7 @@ namespace MiniGolf
                     // A dumping factor of zero is set for the base start surface, against 0.2 for
                     // the hole and 0.4 for out-of-bounds.
                     mex.m_dumping_factor = 0.0f;
-                    mex.m_type |= ModelMeshEx.TYPE.TYPE_STATIC | ModelMeshEx.TYPE.TYPE_START | ModelMeshEx.TYPE.TYPE_BASE;
+                    mex.m_type |= ModelMeshEx.TYPE.VISIBLE | ModelMeshEx.TYPE.COLLIDABLE | ModelMeshEx.TYPE.CUSTOM_FLAG_2 | ModelMeshEx.TYPE.CUSTOM_FLAG_3;
                     mesh.Tag = mex;
                 }
                 else if (mesh.Name.ToUpper() == TerrainTag.m_targetName)
@@ -124,7 +124,7 @@ namespace MiniGolf
                     ModelMeshEx mex  =(ModelMeshEx)mesh.Tag;
                     mex.m_particle_effect = bonus_particle_effect;
                     mex.m_dumping_factor = 0.2f;
-                    mex.m_type |= ModelMeshEx.TYPE.TYPE_AURA;
+                    mex.m_type |= ModelMeshEx.TYPE.TARGET;
                     mesh.Tag = mex;
 
                     // The hole position is lifted by the bounding radius, giving the top of its
@@ -134,7 +134,7 @@ namespace MiniGolf
                 else if (mesh.Name.ToUpper() == TerrainTag.m_hideTargetName)
                 {
                     ModelMeshEx mex  =(ModelMeshEx)mesh.Tag;
-                    mex.m_type &= ~ModelMeshEx.TYPE.TYPE_STATIC;
+                    mex.m_type &= ~(ModelMeshEx.TYPE.VISIBLE | ModelMeshEx.TYPE.COLLIDABLE);
                     mesh.Tag = mex;
 
                     m_hideTargetPos = Vector3.Transform(mesh.BoundingSphere.Center, m_bones_transforms[mesh.ParentBone.Index]);
@@ -143,7 +143,7 @@ namespace MiniGolf
                 else if (mesh.Name.ToUpper().StartsWith(TerrainTag.m_scoreBonusPrefixName) || mesh.Name.ToUpper().StartsWith(TerrainTag.m_timeBonusPrefixName))
                 {
                     ModelMeshEx mex = (ModelMeshEx)mesh.Tag;
-                    mex.m_type &= ~ModelMeshEx.TYPE.TYPE_STATIC;
+                    mex.m_type &= ~(ModelMeshEx.TYPE.VISIBLE | ModelMeshEx.TYPE.COLLIDABLE);
                     mesh.Tag = mex;
 
                     Matrix transform = GeometryHelper.GetAbsoluteTransform(mesh.ParentBone);
@@ -156,13 +156,13 @@ namespace MiniGolf
                     ModelMeshEx mex = (ModelMeshEx)mesh.Tag;
                     mex.m_particle_effect = explosion_particle_effect;
                     mex.m_dumping_factor = 0.4f;
-                    mex.m_type |= ModelMeshEx.TYPE.TYPE_OUT_OF_BOUNDS;
+                    mex.m_type |= ModelMeshEx.TYPE.OUT_OF_BOUNDS;
                     mesh.Tag = mex;
                 }
                 else if (mesh.Name.ToUpper().StartsWith(TerrainTag.m_cameraPointTourMeshNamePrefix))
                 {
                     ModelMeshEx mex = (ModelMeshEx)mesh.Tag;
-                    mex.m_type &= ~ModelMeshEx.TYPE.TYPE_STATIC;
+                    mex.m_type &= ~(ModelMeshEx.TYPE.VISIBLE | ModelMeshEx.TYPE.COLLIDABLE);
                     mesh.Tag = mex;
 
                     OBTANOR.XNA.Level.Level.CameraPointTour camera_point_tour = new OBTANOR.XNA.Level.Level.CameraPointTour();
@@ -208,9 +208,8 @@ namespace MiniGolf
 
             if (m_lampColorAndEnergyParam != null)
             {
-                // Exactly MAX_LAMP entries are read, so the effect must declare at least that many
-                // lamps.
-                m_lampColorAndEnergy = m_lampColorAndEnergyParam.GetValueVector4Array(MAX_LAMP);
+                // Every declared entry is read, so the effect must declare MAX_LAMP lamps.
+                m_lampColorAndEnergy = m_lampColorAndEnergyParam.GetValueVector4Array();
                 for (int i = 0; i < m_lampColorAndEnergy.Length; i++)
                 {
                     m_lampColorAndEnergy[i].W *= energy_scaling;
@@ -219,7 +218,7 @@ namespace MiniGolf
 
             if (m_lampPosAndrangeParam != null)
             {
-                m_lampPosAndRange = m_lampPosAndrangeParam.GetValueVector4Array(MAX_LAMP);
+                m_lampPosAndRange = m_lampPosAndrangeParam.GetValueVector4Array();
                 for (int i = 0; i < m_lampPosAndRange.Length; i++)
                 {
                     Vector3 pos = new Vector3(m_lampPosAndRange[i].X, m_lampPosAndRange[i].Y, m_lampPosAndRange[i].Z);

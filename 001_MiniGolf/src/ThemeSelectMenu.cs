@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Content;
 using OBTANOR.XNA.Screen;
 using OBTANOR.XNA.Menu;
 using OBTANOR.XNA.Audio;
-using OBTANOR.XNA.Input;
 
 namespace MiniGolf
 {

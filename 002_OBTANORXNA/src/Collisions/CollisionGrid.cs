@@ -65,6 +65,9 @@ namespace OBTANOR.XNA.Collisions
             NONE,
             EXTERNAL_LIMITS,
             INTERNAL,
+            // Ground raised over or sunken under a probe; no query of this grid reports them
+            RAISED,
+            SUNKEN,
         }
 
         public CollisionGrid(int division_x, int division_y, int division_z, BoundingBox bounding_box, BoundingBox limits_bounding_box)

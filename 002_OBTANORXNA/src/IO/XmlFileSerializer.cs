@@ -53,7 +53,7 @@ namespace OBTANOR.XNA.IO
 				XmlReaderSettings settings = new XmlReaderSettings();
 				// DTD processing is turned off and no resolver is set, so the document cannot pull
 				// in external entities.
-				settings.ProhibitDtd = true;
+				settings.DtdProcessing = DtdProcessing.Prohibit;
 				settings.XmlResolver = null;
 				using (XmlReader reader = XmlReader.Create(fs, settings))
 				{
@@ -127,13 +127,11 @@ namespace OBTANOR.XNA.IO
 			try
 			{
 				//
-				// Wait for the thread to complete its work.
-				// We wait for 3 full seconds
-				// before aborting the action.
+				// Wait for the thread to complete its work;
+				// it ends by itself once the file is done.
 				//
 				if (m_deserialize_async_thread != null)
-					if (!m_deserialize_async_thread.Join(3000))
-						m_deserialize_async_thread.Abort();
+					m_deserialize_async_thread.Join();
 
 				return m_deserialized_data;
 			}
@@ -203,13 +201,11 @@ namespace OBTANOR.XNA.IO
 			try
 			{
 				//
-				// Wait for the thread to complete its work.
-				// We wait for 3 full seconds
-				// before aborting the action.
+				// Wait for the thread to complete its work;
+				// it ends by itself once the file is done.
 				//
 				if (m_serialize_async_thread != null)
-					if (!m_serialize_async_thread.Join(3000))
-						m_serialize_async_thread.Abort();
+					m_serialize_async_thread.Join();
 			}
 			finally
 			{

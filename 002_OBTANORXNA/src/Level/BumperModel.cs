@@ -6,8 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
 using OBTANOR.XNA.Audio;
-using OBTANOR.XNA.ContentPipeline;
-using OBTANOR.XNA.Graphics;
 using OBTANOR.XNA.Collisions;
 using OBTANOR.XNA.Particles;
 
@@ -104,23 +102,20 @@ namespace OBTANOR.XNA.Level
 
             // Alpha blending stays on for every mesh in this model and is switched off after the
             // loop.
-            m_graphics.GraphicsDevice.RenderState.AlphaBlendEnable = true;
-            m_graphics.GraphicsDevice.RenderState.BlendFunction = BlendFunction.Add;
-            m_graphics.GraphicsDevice.RenderState.SourceBlend = Blend.SourceAlpha;
-            m_graphics.GraphicsDevice.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
+            m_graphics.GraphicsDevice.BlendState = BlendState.NonPremultiplied;
 
             foreach (ModelMesh mesh in model.Meshes)
             {
-                if ((((ModelMeshEx)mesh.Tag).m_type & ModelMeshEx.TYPE.VISIBLE) != ModelMeshEx.TYPE.NONE)
+                if ((((ModelMeshEx)mesh.Tag).m_type & ModelMeshEx.TYPE.VISIBLE) != 0)
                 {
                     ModelMeshEx mesh_ex = (ModelMeshEx)mesh.Tag;
-                    if ((technique != SHADOW_TECHNIQUE) || ((mesh_ex.m_type & ModelMeshEx.TYPE.HAS_SHADOW) != ModelMeshEx.TYPE.NONE))
+                    if ((technique != SHADOW_TECHNIQUE) || ((mesh_ex.m_type & ModelMeshEx.TYPE.HAS_SHADOW) != 0))
                     {
                         // Effect meshes are drawn only while the glow is running.
                         if ((mesh_ex.m_type & ModelMeshEx.TYPE.CUSTOM_FLAG_1) == 0 ||
                             m_effectPhase == EFFECT_PHASE.RUNNING)
                         {
-                            m_graphics.GraphicsDevice.RenderState.CullMode = mesh_ex.m_cull_mode;
+                            m_graphics.GraphicsDevice.RasterizerState = mesh_ex.CullState;
 
                             foreach (Effect effect in mesh.Effects)
                             {
@@ -158,11 +153,11 @@ namespace OBTANOR.XNA.Level
 
                                         }
                                     }
-                                    if ((mesh_ex.m_type & ModelMeshEx.TYPE.HAS_SHADOW) != ModelMeshEx.TYPE.NONE)
+                                    if ((mesh_ex.m_type & ModelMeshEx.TYPE.HAS_SHADOW) != 0)
                                     {
                                         effect.Parameters["ShadowEnabled"].SetValue(m_shadow_enabled);
                                     }
-                                    if ((mesh_ex.m_type & ModelMeshEx.TYPE.HAS_SUN_DIRECTION) != ModelMeshEx.TYPE.NONE)
+                                    if ((mesh_ex.m_type & ModelMeshEx.TYPE.HAS_SUN_DIRECTION) != 0)
                                     {
                                         effect.Parameters["InvertSunDirection"].SetValue(m_invertSunDirection);
                                     }
@@ -177,7 +172,7 @@ namespace OBTANOR.XNA.Level
                 }
             }
 
-            m_graphics.GraphicsDevice.RenderState.AlphaBlendEnable = false;
+            m_graphics.GraphicsDevice.BlendState = BlendState.Opaque;
         }
 
         public override void OnCollided(List<CollisionHit> collision_hits)

@@ -5,8 +5,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
 using OBTANOR.XNA.Audio;
-using OBTANOR.XNA.ContentPipeline;
-using OBTANOR.XNA.Graphics;
 using OBTANOR.XNA.Collisions;
 using OBTANOR.XNA.Particles;
 using OBTANOR.XNA.Vibration;

@@ -8,7 +8,6 @@ using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -17,7 +16,6 @@ using OBTANOR.XNA.Rendering;
 using OBTANOR.XNA.Collisions;
 using OBTANOR.XNA.Audio;
 using OBTANOR.XNA.Particles;
-using OBTANOR.XNA.Touch;
 using OBTANOR.XNA.Vibration;
 
 namespace OBTANOR.XNA.Level
@@ -386,21 +384,15 @@ namespace OBTANOR.XNA.Level
                             if (m_update_particle_thread != null)
                             {
                                 // Give each worker up to 3 seconds to see EXITED/DISPOSED and
-                                // return before aborting it.
-                                if (!m_update_particle_thread.Join(3000))
-                                {
-                                    m_update_particle_thread.Abort();
-                                }
+                                // return; one still busy then returns by itself once it sees it.
+                                m_update_particle_thread.Join(3000);
                                 // Cleared so a later RUNNING would create a fresh thread.
                                 m_update_particle_thread = null;
                             }
                             //
                             if (m_update_collision_and_physics_thread != null)
                             {
-                                if (!m_update_collision_and_physics_thread.Join(3000))
-                                {
-                                    m_update_collision_and_physics_thread.Abort();
-                                }
+                                m_update_collision_and_physics_thread.Join(3000);
                                 m_update_collision_and_physics_thread = null;
                             }
 
@@ -416,8 +408,6 @@ namespace OBTANOR.XNA.Level
         //
         protected void UpdateParticleThreadProc()
         {
-            //
-            Thread.CurrentThread.SetProcessorAffinity(new[] { 3 });
             //
             Stopwatch timer = new Stopwatch();
             timer.Start();
@@ -475,8 +465,6 @@ namespace OBTANOR.XNA.Level
         //
         protected void UpdateCollisionAndPhysicsThreadProc()
         {
-            //
-            Thread.CurrentThread.SetProcessorAffinity(new[] { 4 });
             //
             Stopwatch timer = new Stopwatch();
             timer.Start();
@@ -1052,19 +1040,26 @@ namespace OBTANOR.XNA.Level
                     return;
             }
             //
-            m_master_model.View = m_camera.View;
-            m_master_model.Proiection = m_camera.Projection;
-            //
-            m_master_model.LightViewProj = m_sun_light.ViewProject;
-            m_master_model.UpdateEffectSharedParams();
+            // XNA 4 has no effect pool sharing these values: every model's effects get them.
+            foreach (ModelEx model in m_models)
+            {
+                model.View = m_camera.View;
+                model.Proiection = m_camera.Projection;
+                //
+                model.LightViewProj = m_sun_light.ViewProject;
+                model.UpdateEffectSharedParams();
+            }
             //
             m_shadow.GetShadowMap(
                 m_graphics.GraphicsDevice,
                 m_models,
                 m_camera);
             //
-            m_master_model.ShadowMap = m_shadow.ShadowMap;
-            m_master_model.UpdateEffectShadowMap();
+            foreach (ModelEx model in m_models)
+            {
+                model.ShadowMap = m_shadow.ShadowMap;
+                model.UpdateEffectShadowMap();
+            }
             //
             foreach (ModelEx model in m_models)
             {

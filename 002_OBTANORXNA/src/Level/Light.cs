@@ -3,21 +3,17 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Media;
 
 using OBTANOR.XNA.Particles;
-using OBTANOR.XNA.Xact;
 
 using OBTANOR.XNA.Rendering;
 using SR = System.Reflection;
 
 using OBTANOR.XNA.Vibration;
 using OBTANOR.XNA.Audio;
-using OBTANOR.XNA.Helper.Content;
 using OBTANOR.XNA.Helper.Misc;
 
 using OBTANOR.XNA.Screen;

@@ -102,6 +102,14 @@ namespace OBTANOR.XNA.Level {
 
         protected bool m_isTranparent;
 
+        // Alpha test the effect applies: x function (-1 less, +1 greater-equal, 0 off), y reference
+        protected Vector2 m_alpha_test;
+
+        // Blend of DrawTechnique: source times inverse destination colour, destination dropped
+        protected static readonly BlendState s_model_blend_state = new BlendState {
+            ColorSourceBlend = Blend.InverseDestinationColor, AlphaSourceBlend = Blend.InverseDestinationColor,
+            ColorDestinationBlend = Blend.Zero, AlphaDestinationBlend = Blend.Zero };
+
         public bool IsTransparent {
             set { m_isTranparent = value; }
             get { return m_isTranparent; }
@@ -581,10 +589,7 @@ namespace OBTANOR.XNA.Level {
             Model model = m_model_data.Model;
             // These blend states are set once for every mesh and pass, and alpha blending is
             // switched off again after the loop, so other objects are not left blending.
-            m_graphics.GraphicsDevice.RenderState.AlphaBlendEnable = true;
-            m_graphics.GraphicsDevice.RenderState.BlendFunction = BlendFunction.Add;
-            m_graphics.GraphicsDevice.RenderState.SourceBlend = Blend.InverseDestinationColor;
-            m_graphics.GraphicsDevice.RenderState.DestinationBlend = Blend.Zero;
+            m_graphics.GraphicsDevice.BlendState = s_model_blend_state;
             
             // Render dei ModelMesh
             foreach (ModelMesh mesh in model.Meshes) {
@@ -597,7 +602,7 @@ namespace OBTANOR.XNA.Level {
                 if ((mesh_ex.m_type & ModelMeshEx.TYPE.HAS_SHADOW) == 0 && (technique == SHADOW_TECHNIQUE)) continue;
 
                 // Modo cull
-                m_graphics.GraphicsDevice.RenderState.CullMode = mesh_ex.m_cull_mode;
+                m_graphics.GraphicsDevice.RasterizerState = mesh_ex.CullState;
 
                 // Effetti del mesh
                 foreach (Effect effect in mesh.Effects) {
@@ -632,12 +637,15 @@ namespace OBTANOR.XNA.Level {
                         effect.Parameters["InvertSunDirection"].SetValue(m_invertSunDirection);
                     }
 
+                    // Alpha test of the transparent passes, done by the effect
+                    effect.Parameters["AlphaTest"].SetValue(m_alpha_test);
+
                     // Matrice di trasformazione della specifica mesh
                     effect.Parameters["World"].SetValue(m_bones_transforms[mesh.ParentBone.Index] * transform);
                 }
                 mesh.Draw();
             }
-            m_graphics.GraphicsDevice.RenderState.AlphaBlendEnable = false;
+            m_graphics.GraphicsDevice.BlendState = BlendState.Opaque;
         }
 
         public void UpdateEffectSharedParams() {
@@ -649,9 +657,6 @@ namespace OBTANOR.XNA.Level {
                     effect.Parameters["View"].SetValue(m_view);
                     effect.Parameters["Projection"].SetValue(m_projection);
                 }
-                // Only the first mesh's effects are updated. The effect parameters are treated as
-                // shared by every mesh, so one write is enough for all of them.
-                break;
             }
         }
 
@@ -661,8 +666,6 @@ namespace OBTANOR.XNA.Level {
                 foreach (Effect effect in mesh.Effects) {
                     effect.Parameters["ShadowMap"].SetValue(m_shadow_map);
                 }
-                // Only the first mesh is touched, on the same basis as UpdateEffectSharedParams.
-                break;
             }
         }
 
@@ -676,15 +679,15 @@ namespace OBTANOR.XNA.Level {
         public virtual void Draw(long totalMillisec, long elapsedMillisec) {
             // Transparent models are drawn in two alpha-test passes with reference alpha 240. The
             // first pass draws pixels with alpha below 240 and the second those at 240 or above,
-            // so each pixel is drawn in exactly one pass.
+            // so each pixel is drawn in exactly one pass. XNA 4 has no alpha test state: the
+            // effect's AlphaTest parameter (function: -1 less, +1 greater-equal, 0 off; reference)
+            // makes it discard the other pixels.
             if (m_isTranparent) {
-                m_graphics.GraphicsDevice.RenderState.AlphaTestEnable = true;
-                m_graphics.GraphicsDevice.RenderState.AlphaFunction = CompareFunction.Less;
-                m_graphics.GraphicsDevice.RenderState.ReferenceAlpha = 240;
+                m_alpha_test = new Vector2(-1, 240 / 255.0f);
                 DrawTechnique(DEF_TECHNIQUE);
-                m_graphics.GraphicsDevice.RenderState.AlphaFunction = CompareFunction.GreaterEqual;
+                m_alpha_test = new Vector2(1, 240 / 255.0f);
                 DrawTechnique(DEF_TECHNIQUE);
-                m_graphics.GraphicsDevice.RenderState.AlphaTestEnable = false;
+                m_alpha_test = Vector2.Zero;
             } else {
                 DrawTechnique(DEF_TECHNIQUE);
             }
@@ -692,9 +695,8 @@ namespace OBTANOR.XNA.Level {
             // alpha testing are switched off, because SpriteBatch changes these render states.
             if (m_sprite_batch != null) {
                 DrawSpriteBatch(totalMillisec, elapsedMillisec);
-                m_graphics.GraphicsDevice.RenderState.DepthBufferEnable = true;
-                m_graphics.GraphicsDevice.RenderState.AlphaBlendEnable = false;
-                m_graphics.GraphicsDevice.RenderState.AlphaTestEnable = false;
+                m_graphics.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
+                m_graphics.GraphicsDevice.BlendState = BlendState.Opaque;
             }
         }
 
@@ -886,7 +888,9 @@ namespace OBTANOR.XNA.Level {
         public virtual void OnCollided( List<CollisionHit> collision_hits ) { }
         #endregion
         public enum COLLISION_TYPE {
-            NONE, SKIPPED, FLOATING, TARGET, EXTERNAL_LIMITS, INTERNAL
+            NONE, SKIPPED, FLOATING, TARGET, EXTERNAL_LIMITS, INTERNAL,
+            // Results of a walking model's foot checks
+            FOOT, CLIMBRAISED, CLIMBSUNKEN, NOCOLLISION
         }
         #endregion
     }

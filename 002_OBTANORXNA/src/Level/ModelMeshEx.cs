@@ -60,6 +60,22 @@ namespace OBTANOR.XNA.Level
 		public VibrationEffect m_vibration_effect;
         public CullMode m_cull_mode;
 
+        /// <summary>
+        /// The device state that draws with m_cull_mode; XNA 4 keeps cull modes in state objects.
+        /// </summary>
+        public RasterizerState CullState
+        {
+            get
+            {
+                switch (m_cull_mode)
+                {
+                    case CullMode.None: return RasterizerState.CullNone;
+                    case CullMode.CullClockwiseFace: return RasterizerState.CullClockwise;
+                    default: return RasterizerState.CullCounterClockwise;
+                }
+            }
+        }
+
 		public ModelMeshEx()
 		{
             m_dumping_factor = 0;

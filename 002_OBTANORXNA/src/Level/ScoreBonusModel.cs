@@ -1,22 +1,16 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Media;
 using OBTANOR.XNA.Particles;
-using OBTANOR.XNA.Xact;
 using OBTANOR.XNA.Rendering;
 using SR = System.Reflection;
 using OBTANOR.XNA.Vibration;
 using OBTANOR.XNA.Audio;
-using OBTANOR.XNA.Helper.Content;
 
 // bounding volumes
-using OBTANOR.XNA.Helper.Binary;
-using OBTANOR.XNA.Particles.Types;
 
 
 namespace OBTANOR.XNA.Level

@@ -1,21 +1,17 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Media;
 
 using OBTANOR.XNA.Particles;
-using OBTANOR.XNA.Xact;
 
 using OBTANOR.XNA.Rendering;
 using SR = System.Reflection;
 
 using OBTANOR.XNA.Vibration;
 using OBTANOR.XNA.Audio;
-using OBTANOR.XNA.Helper.Content;
 
 
 
@@ -154,10 +150,7 @@ namespace OBTANOR.XNA.Level
 
             // Alpha blending is turned on for every mesh and turned off again after drawing, so
             // later draws start without blending.
-            m_graphics.GraphicsDevice.RenderState.AlphaBlendEnable = true;
-            m_graphics.GraphicsDevice.RenderState.BlendFunction = BlendFunction.Add;
-            m_graphics.GraphicsDevice.RenderState.SourceBlend = Blend.SourceAlpha;
-            m_graphics.GraphicsDevice.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
+            m_graphics.GraphicsDevice.BlendState = BlendState.NonPremultiplied;
             
 
             // Filled once per draw and shared by all effects below.
@@ -169,7 +162,7 @@ namespace OBTANOR.XNA.Level
                 // ModelMeshEx or the cast throws.
                 if ((((ModelMeshEx)mesh.Tag).m_type & ModelMeshEx.TYPE.VISIBLE) != 0)
                 {
-                    m_graphics.GraphicsDevice.RenderState.CullMode = ((ModelMeshEx)mesh.Tag).m_cull_mode;
+                    m_graphics.GraphicsDevice.RasterizerState = ((ModelMeshEx)mesh.Tag).CullState;
 
                     foreach (Effect effect in mesh.Effects)
                     {
@@ -186,7 +179,7 @@ namespace OBTANOR.XNA.Level
             }
 
 
-            m_graphics.GraphicsDevice.RenderState.AlphaBlendEnable = false;
+            m_graphics.GraphicsDevice.BlendState = BlendState.Opaque;
 
         }
 

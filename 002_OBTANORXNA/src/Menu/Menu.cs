@@ -3,20 +3,16 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 
 using OBTANOR.XNA.Rendering;
 
-using OBTANOR.XNA.Xact;
 
 using OBTANOR.XNA.Audio;
 
 using OBTANOR.XNA.Vibration;
 
-using OBTANOR.XNA.Helper.Content;
 using OBTANOR.XNA.Screen;
 
 

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using OBTANOR.XNA.Audio;
-using OBTANOR.XNA.EventTrigger;
 using OBTANOR.XNA.IO;
 using OBTANOR.XNA.Screen;
 namespace OBTANOR.XNA.Menu

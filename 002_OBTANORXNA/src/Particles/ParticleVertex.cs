@@ -2,42 +2,41 @@ using System;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using OBTANOR.XNA.Generic;
 
 namespace OBTANOR.XNA.Particles
 {
     /// <summary>
-    /// One particle vertex. The byte layout must match VertexElements and SizeInBytes.
+    /// One corner of a camera-facing particle quad. ParticleEffect builds four of these per
+    /// particle on the CPU and draws them with BasicEffect. The byte layout must match
+    /// VertexDeclaration and SizeInBytes.
     /// </summary>
-    internal struct ParticleVertex
+    internal struct ParticleVertex : IVertexType
     {
         public Vector3 Position;
-        public Vector3 Velocity;
-        public Color Random;
-        public float Time;
+        public Color Color;
+        public Vector2 TextureCoordinate;
 
         /// <summary>
-        /// Position 12 + Velocity 12 + Color 4 + Time 4 = 32 bytes.
+        /// Position 12 + Color 4 + TextureCoordinate 8 = 24 bytes.
         /// </summary>
-        public const int SizeInBytes = 32;
+        public const int SizeInBytes = 24;
 
         /// <summary>
-        /// Velocity is declared with Normal usage and Time with TextureCoordinate usage. The shader
-        /// reads them under those semantics. Offsets 0, 12, 24 and 28 follow the field order.
+        /// The usages are the ones BasicEffect reads with TextureEnabled and VertexColorEnabled.
+        /// Offsets 0, 12 and 16 follow the field order.
         /// </summary>
-        public static readonly VertexElement[] VertexElements = new VertexElement[]
+        public static readonly VertexDeclaration VertexDeclaration = new VertexDeclaration(
+            SizeInBytes,
+            new VertexElement(0, VertexElementFormat.Vector3, VertexElementUsage.Position, 0),
+
+            new VertexElement(12, VertexElementFormat.Color, VertexElementUsage.Color, 0),
+
+            new VertexElement(16, VertexElementFormat.Vector2, VertexElementUsage.TextureCoordinate, 0)
+        );
+
+        VertexDeclaration IVertexType.VertexDeclaration
         {
-            new VertexElement(0, 0, VertexElementFormat.Vector3,
-                              VertexElementMethod.Default, VertexElementUsage.Position, 0),
-
-            new VertexElement(0, 12, VertexElementFormat.Vector3,
-                              VertexElementMethod.Default, VertexElementUsage.Normal, 0),
-
-            new VertexElement(0, 24, VertexElementFormat.Color,
-                              VertexElementMethod.Default, VertexElementUsage.Color, 0),
-
-            new VertexElement(0, 28, VertexElementFormat.Single,
-                              VertexElementMethod.Default, VertexElementUsage.TextureCoordinate, 0),
-        };
+            get { return VertexDeclaration; }
+        }
     }
 }

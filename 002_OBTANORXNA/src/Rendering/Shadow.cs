@@ -22,13 +22,10 @@ namespace OBTANOR.XNA.Rendering
         // used for rendering the shadow map scene. 
         protected RenderTarget2D shadowRenderTarget;
 
-        // used for rendering the shadow map scene.
-        protected DepthStencilBuffer shadowDepthBuffer;
-
         // the rendered shadow map, stored in this texture. 
         protected Texture2D shadowMap;
 
-        private DirectionalLight light;
+        private OBTANOR.XNA.Level.DirectionalLight light;
 
         #region Properties
         public Texture2D ShadowMap
@@ -42,50 +39,37 @@ namespace OBTANOR.XNA.Rendering
         {
         }
 
-        public void Initialize(GraphicsDevice device, ContentManager content, DirectionalLight light)
+        public void Initialize(GraphicsDevice device, ContentManager content, OBTANOR.XNA.Level.DirectionalLight light)
         {
             // save light reference
             this.light = light;
 
             // create shadow render target
-            SurfaceFormat format = SurfaceFormat.Unknown;
-            // Prefers a 32-bit float target, then a 16-bit one; if neither is supported the format
-            // stays Unknown.
-            if (GraphicsAdapter.DefaultAdapter.CheckDeviceFormat(
-                    DeviceType.Hardware,
-                    GraphicsAdapter.DefaultAdapter.CurrentDisplayMode.Format,
-                    TextureUsage.Linear,
-                    QueryUsages.None,
-                    ResourceType.RenderTarget,
-                    SurfaceFormat.Single))
+            SurfaceFormat format = SurfaceFormat.Color;
+            SurfaceFormat selectedFormat;
+            DepthFormat selectedDepthFormat;
+            int selectedMultiSampleCount;
+            // Prefers a 32-bit float target, then a 16-bit one; if the device's profile supports
+            // neither the format stays Color.
+            if (GraphicsAdapter.DefaultAdapter.QueryRenderTargetFormat(device.GraphicsProfile, SurfaceFormat.Single,
+                    DepthFormat.Depth24, 0, out selectedFormat, out selectedDepthFormat, out selectedMultiSampleCount))
             {
                 format = SurfaceFormat.Single;
             }
-            else if (GraphicsAdapter.DefaultAdapter.CheckDeviceFormat(
-                    DeviceType.Hardware,
-                    GraphicsAdapter.DefaultAdapter.CurrentDisplayMode.Format,
-                    TextureUsage.Linear,
-                    QueryUsages.None,
-                    ResourceType.RenderTarget,
-                    SurfaceFormat.HalfSingle))
+            else if (GraphicsAdapter.DefaultAdapter.QueryRenderTargetFormat(device.GraphicsProfile, SurfaceFormat.HalfSingle,
+                    DepthFormat.Depth24, 0, out selectedFormat, out selectedDepthFormat, out selectedMultiSampleCount))
             {
                 format = SurfaceFormat.HalfSingle;
             }
 
+            // The depth buffer is part of the render target, at the target's size.
             this.shadowRenderTarget = new RenderTarget2D(
                                 device,
                                 shadowMapSize,
                                 shadowMapSize,
-                                1,
-                                format);
-
-            // Depth buffer must match the render target size, since a smaller depth buffer cannot
-            // be used with the larger target.
-            this.shadowDepthBuffer = new DepthStencilBuffer(
-                                       device,
-                                       shadowMapSize,
-                                       shadowMapSize,
-                                       DepthFormat.Depth24);
+                                false,
+                                format,
+                                DepthFormat.Depth24);
 
         }
 
@@ -96,17 +80,11 @@ namespace OBTANOR.XNA.Rendering
         public void GetShadowMap(GraphicsDevice device, List<ModelEx> models, Camera camera)
         {
 
-            // save previous render target
-            RenderTarget2D prevRenderTarget = (RenderTarget2D)device.GetRenderTarget(0);
+            // save previous render targets
+            RenderTargetBinding[] prevRenderTargets = device.GetRenderTargets();
 
-            // set as render target 0
-            device.SetRenderTarget(0, this.shadowRenderTarget);
-
-            // save previous depth stencil buffer
-            DepthStencilBuffer prevDepthStencilBuffer = device.DepthStencilBuffer;
-
-            // set as depth stencil buffer
-            device.DepthStencilBuffer = this.shadowDepthBuffer;
+            // set as render target, with its own depth buffer
+            device.SetRenderTarget(this.shadowRenderTarget);
 
             foreach (ModelEx model in models)
             {
@@ -116,15 +94,11 @@ namespace OBTANOR.XNA.Rendering
                 }
             }
 
-            // reset render target
-            device.SetRenderTarget(0, prevRenderTarget);
+            // reset render targets
+            device.SetRenderTargets(prevRenderTargets);
 
-            // reset depths stencil buffer
-            device.DepthStencilBuffer = prevDepthStencilBuffer;
-
-            // Texture is taken only after the target is unset, since it cannot be read while still
-            // bound.
-            this.shadowMap = this.shadowRenderTarget.GetTexture();
+            // The render target is the texture; it is read only after it is unset.
+            this.shadowMap = this.shadowRenderTarget;
         }
         #endregion
     }

@@ -51,7 +51,7 @@ namespace OBTANOR.XNA.Screen
 		{
 			// Exit is ignored in other phases, so a transition that has already started is not
 			// restarted.
-			if (m_phase != Screen.PHASE.RUNNING && m_phase != Screen.PHASE.ENTER_TRANSITION && m_phase != PHASE.LOAD_DATA)
+			if (m_phase != Screen.PHASE.RUNNING && m_phase != Screen.PHASE.ENTER_TRANSITION && m_phase != PHASE.START_ENTER_TRANSITION)
 				return;
 
 			StartExitTransition();
@@ -59,7 +59,7 @@ namespace OBTANOR.XNA.Screen
 
 		void m_void_screen_object_GamePadButtonPressed(object sender, VoidScreenObject.GamePadButtonPressedEventArgs e)
 		{
-			if (m_phase != Screen.PHASE.RUNNING && m_phase != Screen.PHASE.ENTER_TRANSITION && m_phase != PHASE.LOAD_DATA)
+			if (m_phase != Screen.PHASE.RUNNING && m_phase != Screen.PHASE.ENTER_TRANSITION && m_phase != PHASE.START_ENTER_TRANSITION)
 				return;
 
 			// Start or A skips the splash, but only on the frame the button goes down.

@@ -2,13 +2,9 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
-using OBTANOR.XNA.Helper.Content;
 using OBTANOR.XNA.Audio;
-using OBTANOR.XNA.Wrapper.Input;
 
 using OBTANOR.XNA.Menu;
 using OBTANOR.XNA.Audio;
@@ -17,7 +13,6 @@ using Microsoft.Xna.Framework;
 using System;
 
 using OBTANOR.XNA.Menu;
-using OBTANOR.XNA.Exceptions;
 
 namespace OBTANOR.XNA.Screen
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -236,9 +235,6 @@ namespace OBTANOR.XNA.Screen
         /// </summary>
         protected void AsyncThreadProc()
         {
-            // The Xbox 360 only, .NET Compact Framework call; it must run on the thread itself,
-            // which is why it is set here rather than before Start.
-            m_async_thread.SetProcessorAffinity(5);
             m_async_thread.Priority = ThreadPriority.Highest;
             m_void_caller();
             m_async_result.SetCompleted();
@@ -249,10 +245,10 @@ namespace OBTANOR.XNA.Screen
             lock (m_loadLock)
             {
                 // get defaut render target and use it to load shader texture
-                m_shader_render_target = Rendering.CloneRenderTarget(m_graphics.GraphicsDevice, 1);
+                m_shader_render_target = OBTANOR.XNA.Helper.Misc.Rendering.CloneRenderTarget(m_graphics.GraphicsDevice, 1);
                 // Created only for its size and format; Draw replaces it every frame with the
                 // render target's texture.
-                m_shader_texture = new Texture2D(m_graphics.GraphicsDevice, m_shader_render_target.Width, m_shader_render_target.Height, 1, TextureUsage.None, m_shader_render_target.Format);
+                m_shader_texture = new Texture2D(m_graphics.GraphicsDevice, m_shader_render_target.Width, m_shader_render_target.Height, false, m_shader_render_target.Format);
 
                 m_screen_effect = m_content_manager.Load<Effect>("Effects\\"+m_screen_effect_name);
                 switch (m_transition_effect_type)
@@ -330,11 +326,10 @@ namespace OBTANOR.XNA.Screen
 
             try
             {
-                // Waits up to 3000 ms, then aborts the worker; content may then be left partly
-                // loaded, and the fields are reset either way so a new Begin call is allowed.
+                // Waits for the worker to end by itself, then the fields are reset so a new Begin
+                // call is allowed.
                 if (m_async_thread != null)
-                    if (!m_async_thread.Join(3000))
-                        m_async_thread.Abort();
+                    m_async_thread.Join();
             }
             finally
             {
@@ -372,8 +367,7 @@ namespace OBTANOR.XNA.Screen
             try
             {
                 if (m_async_thread != null)
-                    if (!m_async_thread.Join(3000))
-                        m_async_thread.Abort();
+                    m_async_thread.Join();
             }
             finally
             {
@@ -392,7 +386,7 @@ namespace OBTANOR.XNA.Screen
             lock (m_loadLock)
             {
                 // Render components to texture
-                m_graphics.GraphicsDevice.SetRenderTarget(0, m_shader_render_target);
+                m_graphics.GraphicsDevice.SetRenderTarget(m_shader_render_target);
                 m_graphics.GraphicsDevice.Clear(m_backColor);
 
                 for (int i = 0; i < m_screen_object_list.Count; ++i)
@@ -407,39 +401,27 @@ namespace OBTANOR.XNA.Screen
                 m_sprite_batch.End();
 
                 // Retreive texture back
-                m_graphics.GraphicsDevice.SetRenderTarget(0, null);
-                // The texture must be taken after the target is unset; on Xbox 360 the render
-                // target contents are resolved at that point.
-                m_shader_texture = m_shader_render_target.GetTexture();
-
-                m_graphics.GraphicsDevice.RenderState.AlphaBlendEnable = true;
-                m_graphics.GraphicsDevice.RenderState.BlendFunction = BlendFunction.Add;
-                m_graphics.GraphicsDevice.RenderState.SourceBlend = Blend.SourceAlpha;
-                m_graphics.GraphicsDevice.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
+                m_graphics.GraphicsDevice.SetRenderTarget(null);
+                // The render target is the texture; it is read only after it is unset.
+                m_shader_texture = m_shader_render_target;
 
                 m_screen_effect.CurrentTechnique = m_screen_effect_technique;
-                // SaveStateMode.None with SpriteBlendMode.None keeps the blend states set just
-                // above from being restored, so the effect's own pass decides the final blend.
-                m_sprite_batch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
-                m_screen_effect.Begin();
-                m_screen_effect_technique.Passes["P0"].Begin();
+                // Immediate mode draws with the pass applied after Begin, alpha blended.
+                m_sprite_batch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied);
+                m_screen_effect_technique.Passes["P0"].Apply();
                 // Draw render target to screen with effect
                 m_sprite_batch.Draw(m_shader_texture, Vector2.Zero, Color.White);
                 m_sprite_batch.End();
-                m_screen_effect_technique.Passes["P0"].End();
-                m_screen_effect.End();
 
 
                 // Resets device state that sprite batching changed, so 3D drawing by objects on
                 // the next frame starts from depth on, blending off and wrapping samplers.
-                m_graphics.GraphicsDevice.RenderState.DepthBufferEnable = true;
+                m_graphics.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
 
 
-                m_graphics.GraphicsDevice.RenderState.AlphaBlendEnable = false;
-                m_graphics.GraphicsDevice.RenderState.AlphaTestEnable = false;
+                m_graphics.GraphicsDevice.BlendState = BlendState.Opaque;
 
-                m_graphics.GraphicsDevice.SamplerStates[0].AddressU = TextureAddressMode.Wrap;
-                m_graphics.GraphicsDevice.SamplerStates[0].AddressV = TextureAddressMode.Wrap;
+                m_graphics.GraphicsDevice.SamplerStates[0] = SamplerState.LinearWrap;
             }
         }
 

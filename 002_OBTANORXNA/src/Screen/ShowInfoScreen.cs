@@ -3,14 +3,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
-using OBTANOR.XNA.GlobalInformation;
-using OBTANOR.XNA.Helper.Content;
-using OBTANOR.XNA.Animation;
 using OBTANOR.XNA.Audio;
-using OBTANOR.XNA.Indicator;
-using OBTANOR.XNA.Visual;
-using OBTANOR.XNA.Input;
 using OBTANOR.XNA.Level;
 using OBTANOR.XNA.Vibration;
 
@@ -102,7 +95,7 @@ namespace OBTANOR.XNA.Screen
             // Presses are accepted only while entering, running or idle. Once the exit transition
             // has started, further presses are ignored, so the first button pressed decides the
             // event and the exit is started only once.
-            if (m_phase == Screen.PHASE.RUNNING || m_phase == Screen.PHASE.ENTER_TRANSITION || m_phase == Screen.PHASE.IDLE)
+            if (m_phase == Screen.PHASE.RUNNING || m_phase == Screen.PHASE.ENTER_TRANSITION || m_phase == Screen.PHASE.START_ENTER_TRANSITION)
             {
                 m_pressed_button = ShowInfoScreen.BUTTONS.QUIT;
                 StartExitTransition();
@@ -111,7 +104,7 @@ namespace OBTANOR.XNA.Screen
 
         void m_back_button_Selected(object sender, EventArgs e)
         {
-            if (m_phase == Screen.PHASE.RUNNING || m_phase == Screen.PHASE.ENTER_TRANSITION || m_phase == Screen.PHASE.IDLE)
+            if (m_phase == Screen.PHASE.RUNNING || m_phase == Screen.PHASE.ENTER_TRANSITION || m_phase == Screen.PHASE.START_ENTER_TRANSITION)
             {
                 m_pressed_button = ShowInfoScreen.BUTTONS.BACK;
                 StartExitTransition();

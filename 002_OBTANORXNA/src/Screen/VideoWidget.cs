@@ -4,6 +4,8 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
+using Video = Stubs.Media.Video;
+using VideoPlayer = Stubs.Media.VideoPlayer;
 
 namespace OBTANOR.XNA.Screen
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using OBTANOR.XNA.Graphics.GeometryClipMap;
 
 namespace OBTANOR.XNA.Helper.Geometry
 {
@@ -68,9 +67,9 @@ namespace OBTANOR.XNA.Helper.Geometry
 
             // Near-zero dot means the line runs parallel to the plane; it then meets the plane
             // only if linePoint lies in it, and linePoint is returned.
-            if (Math.Abs(dp1) < 1.4e-44f)
+            if (System.Math.Abs(dp1) < 1.4e-44f)
             {
-                if (Math.Abs(dp2 - p.D) < 1.4e-44f)
+                if (System.Math.Abs(dp2 - p.D) < 1.4e-44f)
                 {
                     intersectPoint = linePoint;
                     return true;
@@ -123,18 +122,19 @@ namespace OBTANOR.XNA.Helper.Geometry
             Vector3[] _vertices = new Vector3[mmp.NumVertices];
             // Reads only the position from each vertex stride, so position must be the vertex
             // format's first element.
-            mm.VertexBuffer.GetData(mmp.StreamOffset + (mmp.BaseVertex * mmp.VertexStride), _vertices, 0, mmp.NumVertices, mmp.VertexStride);
+            int vertexStride = mmp.VertexBuffer.VertexDeclaration.VertexStride;
+            mmp.VertexBuffer.GetData(mmp.VertexOffset * vertexStride, _vertices, 0, mmp.NumVertices, vertexStride);
             for (int i = 0; i != _vertices.Length; ++i)
             {
                 Vector3.Transform(ref _vertices[i], ref xform, out _vertices[i]);
             }
             vertices.AddRange( _vertices );
             TriangleVertexIndices[] concatinatedIndices = new TriangleVertexIndices[mmp.PrimitiveCount];
-            switch (mm.IndexBuffer.IndexElementSize)
+            switch (mmp.IndexBuffer.IndexElementSize)
             {
                 case IndexElementSize.SixteenBits:
                     short[] shortIndices = new short[mmp.PrimitiveCount * 3];
-                    mm.IndexBuffer.GetData(mmp.StartIndex * 2, shortIndices, 0, mmp.PrimitiveCount * 3);
+                    mmp.IndexBuffer.GetData(mmp.StartIndex * 2, shortIndices, 0, mmp.PrimitiveCount * 3);
                     for (int i = 0; i != concatinatedIndices.Length; ++i)
                     {
                         // Offset indices go to the shared list, while triangles use the part-local
@@ -148,7 +148,7 @@ namespace OBTANOR.XNA.Helper.Geometry
                     break;
                 case IndexElementSize.ThirtyTwoBits:
                     int[] intIndices = new int[mmp.PrimitiveCount * 3];
-                    mm.IndexBuffer.GetData(mmp.StartIndex * 4, intIndices, 0, mmp.PrimitiveCount * 3);
+                    mmp.IndexBuffer.GetData(mmp.StartIndex * 4, intIndices, 0, mmp.PrimitiveCount * 3);
                     for (int i = 0; i != concatinatedIndices.Length; ++i)
                     {
                         concatinatedIndices[i] = new TriangleVertexIndices(intIndices[(i * 3) + 0] + preVerticesCount,
@@ -159,7 +159,7 @@ namespace OBTANOR.XNA.Helper.Geometry
                     break;
                 default:
                     throw new Exception(string.Format("Model uses '{0}' indices size, which are not supported.", 
-                        mm.IndexBuffer.IndexElementSize.ToString()));
+                        mmp.IndexBuffer.IndexElementSize.ToString()));
             }
             // Indices are optional; vertices and triangles are always appended.
             if (indices != null)

@@ -14,15 +14,16 @@ namespace OBTANOR.XNA.Helper.Misc
         /// </summary>
         public static RenderTarget2D CloneRenderTarget(GraphicsDevice device, int numberLevels)
         {        
-            // Width, height and multisampling follow the back buffer, but the surface format comes
-            // from the display mode. numberLevels is passed through as the mip level count.
+            // Width, height, depth buffer and multisampling follow the back buffer, but the surface
+            // format comes from the display mode. More than one level asks for a mip chain.
             return new RenderTarget2D (device,
                                        device.PresentationParameters.BackBufferWidth,
                                        device.PresentationParameters.BackBufferHeight,
-                                       numberLevels,
+                                       numberLevels > 1,
                                        device.DisplayMode.Format,
-                                       device.PresentationParameters.MultiSampleType,
-                                       device.PresentationParameters.MultiSampleQuality);
+                                       device.PresentationParameters.DepthStencilFormat,
+                                       device.PresentationParameters.MultiSampleCount,
+                                       RenderTargetUsage.DiscardContents);
         }
     }
 }

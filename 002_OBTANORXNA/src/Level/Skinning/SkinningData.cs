@@ -10,6 +10,56 @@ using Microsoft.Xna.Framework.Design;
 namespace OBTANOR.XNA.Level.Skinning
 {
     /// <summary>
+    /// Holds the animation clips and skeleton of a skinned model; it is the model's Tag.
+    /// </summary>
+    public class SkinningData
+    {
+        private IDictionary<string, AnimationClip> animationClipsValue;
+        private IList<Matrix> bindPoseValue;
+        private IList<Matrix> inverseBindPoseValue;
+        private IList<int> skeletonHierarchyValue;
+        private IList<string> bonesNameValue;
+
+        public SkinningData(IDictionary<string, AnimationClip> animationClips, IList<Matrix> bindPose,
+                            IList<Matrix> inverseBindPose, IList<int> skeletonHierarchy, IList<string> bonesName)
+        {
+            animationClipsValue = animationClips;
+            bindPoseValue = bindPose;
+            inverseBindPoseValue = inverseBindPose;
+            skeletonHierarchyValue = skeletonHierarchy;
+            bonesNameValue = bonesName;
+        }
+
+        public IDictionary<string, AnimationClip> AnimationClips
+        {
+            get { return animationClipsValue; }
+        }
+
+        public IList<Matrix> BindPose
+        {
+            get { return bindPoseValue; }
+        }
+
+        public IList<Matrix> InverseBindPose
+        {
+            get { return inverseBindPoseValue; }
+        }
+
+        public IList<int> SkeletonHierarchy
+        {
+            get { return skeletonHierarchyValue; }
+        }
+
+        /// <summary>
+        /// Index of the named bone, or -1 when the skeleton has no bone of that name.
+        /// </summary>
+        public int BoneIndex(string boneName)
+        {
+            return bonesNameValue.IndexOf(boneName);
+        }
+    }
+
+    /// <summary>
     /// Reads fields in a fixed order that must match the writer's order: clips, bind pose, inverse
     /// bind pose, hierarchy, bone names.
     /// </summary>

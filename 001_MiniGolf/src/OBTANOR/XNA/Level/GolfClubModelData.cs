@@ -80,10 +80,10 @@ namespace OBTANOR.XNA.Level
             }
             else if (mm.Name.ToUpper().StartsWith("COLLIDE_SHOE_LEFT"))// 신발의 bounding sphere 를 구하기 위한 mesh 인 경우
             {
-                // Collider meshes get COLLIDE and lose DRAW, so they only supply a sphere and are
+                // Collider meshes get COLLIDABLE and lose VISIBLE, so they only supply a sphere and are
                 // never rendered.
-                result.m_type |= ModelMeshEx.TYPE.COLLIDE;
-                result.m_type &= ~ModelMeshEx.TYPE.DRAW;
+                result.m_type |= ModelMeshEx.TYPE.COLLIDABLE;
+                result.m_type &= ~ModelMeshEx.TYPE.VISIBLE;
 
                 // This keeps the mesh's stored bounding sphere. If no mesh has this prefix, the
                 // property returns the default sphere.
@@ -91,15 +91,15 @@ namespace OBTANOR.XNA.Level
             }
             else if (mm.Name.ToUpper().StartsWith("COLLIDE_SHOE_RIGHT"))// 신발의 bounding sphere 를 구하기 위한 mesh 인 경우
             {
-                result.m_type |= ModelMeshEx.TYPE.COLLIDE;
-                result.m_type &= ~ModelMeshEx.TYPE.DRAW;
+                result.m_type |= ModelMeshEx.TYPE.COLLIDABLE;
+                result.m_type &= ~ModelMeshEx.TYPE.VISIBLE;
 
                 this.m_shoe_right_sphere = result.m_model_mesh.BoundingSphere;
             }
             else if (mm.Name.ToUpper().StartsWith("COLLIDE_CLUB"))// 골프채 bounding sphere 를 구하기 위한 mesh 인 경우
             {
-                result.m_type |= ModelMeshEx.TYPE.COLLIDE;
-                result.m_type &= ~ModelMeshEx.TYPE.DRAW;
+                result.m_type |= ModelMeshEx.TYPE.COLLIDABLE;
+                result.m_type &= ~ModelMeshEx.TYPE.VISIBLE;
 
                 this.m_club_sphere = result.m_model_mesh.BoundingSphere;
             }
