@@ -48,7 +48,7 @@ namespace MiniGolf
 		private XmlFileSerializer<MiniGolfSavedGameData> m_saved_game_data_serializer = new XmlFileSerializer<MiniGolfSavedGameData>();
 		private MiniGolfSavedGameData m_saved_game_data = new MiniGolfSavedGameData();
 
-		private XmlFileSerializer<MiniGolfGameData> m_game_data_serializer = new XmlFileSerializer<MiniGolfGameData>("Data\\game_defs.xml");
+		private XmlFileSerializer<MiniGolfGameData> m_game_data_serializer = new XmlFileSerializer<MiniGolfGameData>(Path.Combine(AppContext.BaseDirectory, "Data", "game_defs.xml"));
 		private MiniGolfGameData m_game_data = default(MiniGolfGameData);
 
 		private int m_curr_saved_game_index = 0;
