@@ -697,9 +697,10 @@ namespace MiniGolf
 
 		private void graphics_PreparingDeviceSettings(object sender , PreparingDeviceSettingsEventArgs e)
 		{
-			// Multisampling asks for as many samples as can be; many GL drivers refuse more than 4.
-			if ( e.GraphicsDeviceInformation.PresentationParameters.MultiSampleCount > 4 )
-				e.GraphicsDeviceInformation.PresentationParameters.MultiSampleCount = 4;
+			// Every screen draws through a render target with the back buffer's sample count, and
+			// MonoGame's DesktopGL multisampled render targets can stay black (and 32 samples are
+			// refused outright), so no multisampling.
+			e.GraphicsDeviceInformation.PresentationParameters.MultiSampleCount = 0;
 		}
 
 		protected override void Initialize()

@@ -85,6 +85,8 @@ namespace OBTANOR.XNA.Rendering
 
             // set as render target, with its own depth buffer
             device.SetRenderTarget(this.shadowRenderTarget);
+            // XNA 4 discards a target's contents when it is set: start from the farthest depth
+            device.Clear(Color.White);
 
             foreach (ModelEx model in models)
             {
