@@ -29,8 +29,6 @@ namespace MiniGolf.Tests
             }
         }
 
-        private readonly BlockingCollection<Action> m_work = new BlockingCollection<Action>();
-        private readonly Thread m_thread;
         private TestGame m_game;
 
         public GraphicsDeviceManager Graphics { get { return m_game.Graphics; } }
@@ -38,13 +36,6 @@ namespace MiniGolf.Tests
 
         public GraphicsFixture()
         {
-            m_thread = new Thread(() =>
-            {
-                foreach (Action action in m_work.GetConsumingEnumerable())
-                    action();
-            });
-            m_thread.IsBackground = true;
-            m_thread.Start();
             Run(() =>
             {
                 m_game = new TestGame();
@@ -54,10 +45,43 @@ namespace MiniGolf.Tests
 
         public void Run(Action body)
         {
+            GameThread.Run(body);
+        }
+
+        public void Dispose()
+        {
+            Run(() => m_game.Dispose());
+        }
+    }
+
+    /// <summary>
+    /// The one thread every game of the test run lives on: OpenGL resources belong to the thread
+    /// that made the context, and MonoGame takes the first thread that uses it as its UI thread.
+    /// Run executes a body there and rethrows any failure.
+    /// </summary>
+    public static class GameThread
+    {
+        private static readonly BlockingCollection<Action> s_work = StartThread();
+
+        private static BlockingCollection<Action> StartThread()
+        {
+            BlockingCollection<Action> work = new BlockingCollection<Action>();
+            Thread thread = new Thread(() =>
+            {
+                foreach (Action action in work.GetConsumingEnumerable())
+                    action();
+            });
+            thread.IsBackground = true;
+            thread.Start();
+            return work;
+        }
+
+        public static void Run(Action body)
+        {
             ExceptionDispatchInfo failure = null;
             using (ManualResetEventSlim done = new ManualResetEventSlim())
             {
-                m_work.Add(() =>
+                s_work.Add(() =>
                 {
                     try { body(); }
                     catch (Exception ex) { failure = ExceptionDispatchInfo.Capture(ex); }
@@ -67,13 +91,6 @@ namespace MiniGolf.Tests
             }
             if (failure != null)
                 failure.Throw();
-        }
-
-        public void Dispose()
-        {
-            Run(() => m_game.Dispose());
-            m_work.CompleteAdding();
-            m_thread.Join();
         }
     }
 

@@ -14,8 +14,9 @@ namespace OBTANOR.XNA.Helper.Misc
             // extract real button
             Buttons b = (button & (Buttons.DPadUp | Buttons.DPadDown | Buttons.DPadLeft | Buttons.DPadRight | Buttons.Start | Buttons.Back | Buttons.LeftStick | Buttons.RightStick | Buttons.LeftShoulder | Buttons.RightShoulder | Buttons.BigButton | Buttons.A | Buttons.B | Buttons.X | Buttons.Y));
             // Analog flags are masked out because the state does not report them through this
-            // check.
-            bool discreteDown = gamePadState.IsButtonDown(b);
+            // check. No discrete button left counts as down (XNA's IsButtonDown(0) is true,
+            // MonoGame's is false).
+            bool discreteDown = b == 0 || gamePadState.IsButtonDown(b);
 
             // Left Thumb
             int pressedDiscreteCount = 0;

@@ -1,0 +1,132 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Threading;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Input;
+using OBTANOR.XNA.Screen;
+using Stubs;
+
+namespace MiniGolf.Tests
+{
+    /// <summary>
+    /// Runs the real MiniGolfGame as Program.Main joins it (the game, then the virtual pad), one
+    /// frame at a time on the tests' game thread.
+    /// Storage goes to a temporary folder. Input goes through the virtual pad, as a player's would.
+    /// </summary>
+    public sealed class GameDriver : IDisposable
+    {
+        [DllImport("libSDL2-2.0.so.0")]
+        private static extern void SDL_PumpEvents();
+
+        private MiniGolfGame m_game;
+        private VirtualGamePad m_pad;
+
+        public readonly string StorageFolder = Path.Combine(Path.GetTempPath(), "minigolf_tests_" + Guid.NewGuid().ToString("N"));
+
+        public GameDriver()
+        {
+            Directory.CreateDirectory(StorageFolder);
+            Environment.SetEnvironmentVariable("MINIGOLF_STORAGE_DIR", StorageFolder);
+            Run(() =>
+            {
+                m_game = new MiniGolfGame();
+                m_pad = VirtualGamePad.Attach(m_game);
+                m_pad.KeyboardEnabled = false;
+            });
+        }
+
+        public MiniGolfGame Game { get { return m_game; } }
+
+        /// <summary>The game's phase, by name.</summary>
+        public string Phase { get { return Field(m_game, "m_phase").ToString(); } }
+
+        /// <summary>The screen the player sees.</summary>
+        public Screen ActiveScreen { get { return (Screen)Field(m_game, "m_activeScreen"); } }
+
+        public static object Field(object target, string name)
+        {
+            for (Type type = target.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                if (field != null)
+                    return field.GetValue(target);
+            }
+            throw new MissingFieldException(target.GetType().Name, name);
+        }
+
+        /// <summary>Runs body on the game's thread and rethrows its failure.</summary>
+        public void Run(Action body)
+        {
+            GameThread.Run(body);
+        }
+
+        public void Frames(int count)
+        {
+            Run(() =>
+            {
+                for (int i = 0; i < count; ++i)
+                {
+                    SDL_PumpEvents();
+                    m_game.RunOneFrame();
+                    Thread.Sleep(5);
+                }
+            });
+        }
+
+        /// <summary>Advances frames until the condition holds; fails after the given seconds.</summary>
+        public void Until(Func<bool> condition, string what, double seconds = 20)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (true)
+            {
+                bool reached = false;
+                Run(() => reached = condition());
+                if (reached)
+                    return;
+                if (watch.Elapsed.TotalSeconds > seconds)
+                    throw new TimeoutException("Waited " + seconds + " s for " + what + "; phase " + Phase + ", screen " + ActiveScreen);
+                Frames(1);
+            }
+        }
+
+        /// <summary>Waits until the active screen is of type T, its phase is phase and the screen is running.</summary>
+        public void UntilScreen<T>(string phase) where T : Screen
+        {
+            Until(() => ActiveScreen is T && Phase == phase && Field(ActiveScreen, "m_phase").ToString() == "RUNNING",
+                  typeof(T).Name + " running in " + phase);
+        }
+
+        /// <summary>Presses a pad button for one frame, then releases it for a few.</summary>
+        public void Press(Buttons button)
+        {
+            Run(() => m_pad.SetButton(button, true));
+            Frames(1);
+            Run(() => m_pad.SetButton(button, false));
+            Frames(3);
+        }
+
+        /// <summary>From the start: the logo skipped, the title, the trial splash, the main menu.</summary>
+        public void ToMainMenu()
+        {
+            UntilScreen<LogoSplashScreen>("SHOW_LOGO");
+            Press(Buttons.A);
+            UntilScreen<SplashScreen>("SPLASH");
+            Press(Buttons.Start);
+            UntilScreen<SplashTrialScreen>("SPLASH_TRIAL");
+            Press(Buttons.B);
+            UntilScreen<MiniGolfMainMenuScreen>("MAIN_MENU");
+        }
+
+        public void Dispose()
+        {
+            Run(() => m_game.Dispose());
+            // The game shut the sound system down with it; let the next game start it again.
+            FieldInfo state = typeof(SoundEffect).GetField("_systemState", BindingFlags.Static | BindingFlags.NonPublic);
+            state.SetValue(null, Enum.ToObject(state.FieldType, 0));
+            Directory.Delete(StorageFolder, true);
+        }
+    }
+}
