@@ -103,9 +103,9 @@ namespace MiniGolf.Tests
                 Assert.True(Step(level, ball, hits, out ModelEx.COLLISION_TYPE type));
 
                 Assert.Equal(ModelEx.COLLISION_TYPE.INTERNAL, type);
-                Assert.NotEmpty(hits);
-                foreach (CollisionHit hit in hits)
-                    AssertNear(new Vector3(1, 0, -2), hit.m_contact_point);
+                // One floor triangle under the ball, reported once whatever the cells it spans.
+                CollisionHit hit = Assert.Single(hits);
+                AssertNear(new Vector3(1, 0, -2), hit.m_contact_point);
                 // Gravity moved it into the floor; the pushback along the normal undoes that.
                 AssertNear(new Vector3(1, Radius, -2), ball.Position);
                 Assert.True(ball.V.Y > 0, $"vertical speed after the bounce: {ball.V.Y}");

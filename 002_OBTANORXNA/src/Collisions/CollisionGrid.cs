@@ -165,6 +165,18 @@ namespace OBTANOR.XNA.Collisions
         /// Sphere against the triangles of one cell. Triangles whose normal does not point along
         /// the motion are skipped.
         /// </summary>
+        /// <summary>
+        /// Each cell holds its own copy of a triangle that spans several cells, so a stamp in one
+        /// cell is not seen in the others: a triangle already in the list is not reported again.
+        /// </summary>
+        private static bool IsReported(List<CollisionHit> collision_list, Triangle world_triangle)
+        {
+            foreach (CollisionHit hit in collision_list)
+                if (hit.m_triangle.m_v0 == world_triangle.m_v0 && hit.m_triangle.m_v1 == world_triangle.m_v1 &&
+                    hit.m_triangle.m_v2 == world_triangle.m_v2)
+                    return true;
+            return false;
+        }
         private bool CheckCollisionBox(CollisionBox cb, BoundingSphere sphere, Vector3 delta_space, Vector3 start_pos, List<CollisionHit> collision_list,
             ref COLLISION_TYPE collisionType, Matrix transform)
         {
@@ -200,6 +212,8 @@ namespace OBTANOR.XNA.Collisions
                 // with just an edge or corner are not reported.
                 if (GeometryHelper.PointInTriangle(closest, t.m_v0, t.m_v1, t.m_v2))
                 {
+                    if (IsReported(collision_list, Triangle.Transform(t, transform)))
+                        continue;
                     CollisionHit ch;
                     // Hits are reported in world space, mapped back through the forward transform.
                     ch.m_contact_point = Vector3.Transform(closest, transform);
@@ -209,7 +223,7 @@ namespace OBTANOR.XNA.Collisions
 
                     t.m_check_count = m_check_count;
                     // Triangle is a value type, so the stamp must be written back into the list to
-                    // stick.
+                    // stick; copies in other cells are caught by IsReported.
                     cb.m_triangle_list[j] = t;
 
                     collisionDetected = true;
@@ -255,7 +269,8 @@ namespace OBTANOR.XNA.Collisions
                 Vector3 lineDir = end_point - start_point;
                 lineDir.Normalize();
                 if (GeometryHelper.IntersectLinePlane(t.m_plane, lineDir, start_point, out intersect_point) &&
-                    GeometryHelper.PointInTriangle(intersect_point, t.m_v0, t.m_v1, t.m_v2)
+                    GeometryHelper.PointInTriangle(intersect_point, t.m_v0, t.m_v1, t.m_v2) &&
+                    !IsReported(collision_list, Triangle.Transform(t, transform))
                     )
                 {
                     CollisionHit ch;
