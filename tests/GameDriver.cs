@@ -21,6 +21,15 @@ namespace MiniGolf.Tests
         [DllImport("libSDL2-2.0.so.0")]
         private static extern void SDL_PumpEvents();
 
+        [DllImport("libSDL2-2.0.so.0")]
+        private static extern int SDL_PushEvent(byte[] sdlEvent);
+
+        [DllImport("libSDL2-2.0.so.0")]
+        private static extern uint SDL_GetWindowID(IntPtr window);
+
+        private static readonly MethodInfo s_runQueuedGameThreadWork = typeof(Microsoft.Xna.Framework.Game).Assembly
+            .GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+
         private MiniGolfGame m_game;
         private VirtualGamePad m_pad;
 
@@ -30,15 +39,59 @@ namespace MiniGolf.Tests
         {
             Directory.CreateDirectory(StorageFolder);
             Environment.SetEnvironmentVariable("MINIGOLF_STORAGE_DIR", StorageFolder);
+            StartGame();
+        }
+
+        private void StartGame()
+        {
+            Exited = false;
             Run(() =>
             {
                 m_game = new MiniGolfGame();
                 m_pad = VirtualGamePad.Attach(m_game);
                 m_pad.KeyboardEnabled = false;
+                m_game.Exiting += (sender, e) => Exited = true;
+            });
+        }
+
+        private void CloseGame()
+        {
+            Run(() => m_game.Dispose());
+            // The game shut the sound system down with it; let the next game start it again.
+            FieldInfo state = typeof(SoundEffect).GetField("_systemState", BindingFlags.Static | BindingFlags.NonPublic);
+            state.SetValue(null, Enum.ToObject(state.FieldType, 0));
+        }
+
+        /// <summary>Closes the game and starts the program again, on the same storage folder.</summary>
+        public void Restart()
+        {
+            CloseGame();
+            StartGame();
+        }
+
+        /// <summary>
+        /// The game window gains or loses the input focus: an SDL window event, handled by MonoGame's
+        /// own event loop (which Game.Run runs every frame, RunOneFrame does not), so Game.IsActive follows.
+        /// </summary>
+        public void WindowFocus(bool focused)
+        {
+            Run(() =>
+            {
+                byte[] sdlEvent = new byte[56];
+                BitConverter.GetBytes(0x200u).CopyTo(sdlEvent, 0);      // SDL_WINDOWEVENT
+                BitConverter.GetBytes(SDL_GetWindowID(m_game.Window.Handle)).CopyTo(sdlEvent, 8);
+                sdlEvent[12] = focused ? (byte)12 : (byte)13;           // SDL_WINDOWEVENT_FOCUS_GAINED / _LOST
+                if (SDL_PushEvent(sdlEvent) != 1)
+                    throw new InvalidOperationException("SDL_PushEvent failed");
+                object platform = Field(m_game, "Platform");
+                platform.GetType().GetMethod("SdlRunLoop", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(platform, null);
             });
         }
 
         public MiniGolfGame Game { get { return m_game; } }
+
+        /// <summary>The game exited (Game.Exit took effect); like Game.Run's loop, Frames runs no frame after that.</summary>
+        public bool Exited { get; private set; }
 
         /// <summary>The game's phase, by name.</summary>
         public string Phase { get { return Field(m_game, "m_phase").ToString(); } }
@@ -67,10 +120,13 @@ namespace MiniGolf.Tests
         {
             Run(() =>
             {
-                for (int i = 0; i < count; ++i)
+                for (int i = 0; i < count && !Exited; ++i)
                 {
                     SDL_PumpEvents();
                     m_game.RunOneFrame();
+                    // As Game.Run's loop does after each frame: the graphics work that content
+                    // loading on a worker thread queued for the game thread.
+                    s_runQueuedGameThreadWork.Invoke(null, null);
                     Thread.Sleep(5);
                 }
             });
@@ -122,10 +178,7 @@ namespace MiniGolf.Tests
 
         public void Dispose()
         {
-            Run(() => m_game.Dispose());
-            // The game shut the sound system down with it; let the next game start it again.
-            FieldInfo state = typeof(SoundEffect).GetField("_systemState", BindingFlags.Static | BindingFlags.NonPublic);
-            state.SetValue(null, Enum.ToObject(state.FieldType, 0));
+            CloseGame();
             Directory.Delete(StorageFolder, true);
         }
     }

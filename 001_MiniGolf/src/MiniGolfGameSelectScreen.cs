@@ -222,6 +222,7 @@ namespace MiniGolf
                         // Goes back to NORMAL before ending the box, so a throw from
                         // EndShowMessageBox cannot leave the screen stuck waiting.
                         m_pagePhase = MiniGolfGameSelectScreen.PAGE_PHASE.NORMAL;
+                        m_game_select_menu.Continue();
 
                         try
                         {
@@ -253,12 +254,12 @@ namespace MiniGolf
                                         m_game_select_menu = new GameSelectMenu(m_content_manager, m_graphics, m_audio_manager, GAME_MENU_DRAW_RECT);
 
                                         m_game_select_menu.StorageContainer = tmpContainer;
+                                        m_game_select_menu.PlayerIndex = m_playerIndex;
+                                        // The handler is attached before LoadContent, so the first
+                                        // selection of the new menu refreshes the labels.
+                                        m_game_select_menu.GameChanged += new GameSelectMenu.GameChangedEventHandler(m_game_select_menu_GameChanged);
                                         m_game_select_menu.LoadContent();
                                         m_game_select_menu.Start();
-                                        // The handler is attached after Start, so the first
-                                        // selection of the new menu does not refresh the labels
-                                        // here.
-                                        m_game_select_menu.GameChanged += new GameSelectMenu.GameChangedEventHandler(m_game_select_menu_GameChanged);
 
                                         m_screen_object_list.Add(m_game_select_menu);
                                     }
@@ -420,9 +421,10 @@ namespace MiniGolf
 
         private void m_back_button_Selected(object sender, EventArgs e)
         {
-            // Input is taken only while the screen is normal or in a transition; the same guard is
-            // on every button.
-            if (m_phase != PHASE.RUNNING && m_phase != PHASE.ENTER_TRANSITION && m_phase != PHASE.START_ENTER_TRANSITION)
+            // Input is taken only while the screen is running or entering and no delete box waits
+            // for its answer (the pad still reaches the screen while the Guide is open); the same
+            // guard is on every button.
+            if (m_pagePhase != PAGE_PHASE.NORMAL || (m_phase != PHASE.RUNNING && m_phase != PHASE.ENTER_TRANSITION && m_phase != PHASE.START_ENTER_TRANSITION))
                 return;
 
             m_pressed_button = BUTTONS.BACK;
@@ -432,7 +434,7 @@ namespace MiniGolf
 
         private void m_accept_button_Selected(object sender, EventArgs e)
         {
-            if (m_phase != PHASE.RUNNING && m_phase != PHASE.ENTER_TRANSITION && m_phase != PHASE.START_ENTER_TRANSITION)
+            if (m_pagePhase != PAGE_PHASE.NORMAL || (m_phase != PHASE.RUNNING && m_phase != PHASE.ENTER_TRANSITION && m_phase != PHASE.START_ENTER_TRANSITION))
                 return;
 
             m_pressed_button = BUTTONS.SELECT;
@@ -442,7 +444,7 @@ namespace MiniGolf
 
         private void m_delete_button_Selected(object sender, EventArgs e)
         {
-            if (m_phase != PHASE.RUNNING && m_phase != PHASE.ENTER_TRANSITION && m_phase != PHASE.START_ENTER_TRANSITION)
+            if (m_pagePhase != PAGE_PHASE.NORMAL || (m_phase != PHASE.RUNNING && m_phase != PHASE.ENTER_TRANSITION && m_phase != PHASE.START_ENTER_TRANSITION))
                 return;
 
             m_pressed_button = BUTTONS.DELETE_STAGE;
@@ -456,6 +458,9 @@ namespace MiniGolf
                 m_result = Guide.BeginShowMessageBox(m_playerIndex, "Data deletion confirm.",
                                                     "Pressing Ok the selected data will be deleted ! Press cancel to return with no change.",
                                                     new string[] { "Ok", "Cancel" }, 1, MessageBoxIcon.Warning, null, null);
+                // The menu takes no input while the box is open, or up/down would also change the
+                // slot to delete.
+                m_game_select_menu.Stop();
             }
             catch
             {
@@ -465,7 +470,7 @@ namespace MiniGolf
 
         private void m_quit_button_Selected(object sender, EventArgs e)
         {
-            if (m_phase != PHASE.RUNNING && m_phase != PHASE.ENTER_TRANSITION && m_phase != PHASE.START_ENTER_TRANSITION)
+            if (m_pagePhase != PAGE_PHASE.NORMAL || (m_phase != PHASE.RUNNING && m_phase != PHASE.ENTER_TRANSITION && m_phase != PHASE.START_ENTER_TRANSITION))
                 return;
 
             m_pressed_button = BUTTONS.QUIT;
