@@ -1820,6 +1820,11 @@ namespace MiniGolf
                                           newSpeed, newPosition);
                     break;
 
+                case STATUS.CAMERA_TOUR_WAIT_END:
+                case STATUS.CAMERA_TOUR_WAIT_END_DELAY:
+                    // The tour moves the camera (Level.UpdateCamera).
+                    break;
+
                 default:
 
                     // While aiming or resetting, the camera holds a static view of the ball. Once
