@@ -90,6 +90,9 @@ namespace MiniGolf.Tests
 
         public MiniGolfGame Game { get { return m_game; } }
 
+        /// <summary>The pad, for buttons held across frames; Press covers a press and release.</summary>
+        public VirtualGamePad Pad { get { return m_pad; } }
+
         /// <summary>The game exited (Game.Exit took effect); like Game.Run's loop, Frames runs no frame after that.</summary>
         public bool Exited { get; private set; }
 
