@@ -106,7 +106,7 @@ namespace OBTANOR.XNA.Level {
         protected Vector2 m_alpha_test;
 
         // Blend of DrawTechnique: source times inverse destination colour, destination dropped
-        protected static readonly BlendState s_model_blend_state = new BlendState {
+        protected readonly BlendState m_model_blend_state = new BlendState {
             ColorSourceBlend = Blend.InverseDestinationColor, AlphaSourceBlend = Blend.InverseDestinationColor,
             ColorDestinationBlend = Blend.Zero, AlphaDestinationBlend = Blend.Zero };
 
@@ -589,7 +589,7 @@ namespace OBTANOR.XNA.Level {
             Model model = m_model_data.Model;
             // These blend states are set once for every mesh and pass, and alpha blending is
             // switched off again after the loop, so other objects are not left blending.
-            m_graphics.GraphicsDevice.BlendState = s_model_blend_state;
+            m_graphics.GraphicsDevice.BlendState = m_model_blend_state;
             
             // Render dei ModelMesh
             foreach (ModelMesh mesh in model.Meshes) {
