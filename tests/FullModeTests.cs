@@ -214,6 +214,42 @@ namespace MiniGolf.Tests
         }
 
         [Fact]
+        public void AHoleSavesItsRecordAndLoadsTheNextStageWhosePauseMenuOpensStageSelect()
+        {
+            // The first slot is empty: a new game, its stage select, Earth 1.
+            ToSavedGames();
+            m_driver.Press(Buttons.A);
+            m_driver.UntilScreen<MiniGolfStageSelectScreen>("STAGE_SELECT");
+            m_driver.Press(Buttons.A);
+            m_driver.Until(() => m_driver.Phase == "PLAY" && m_driver.LevelStatus == "RUNNING", "Earth 1 running after its tour", 180);
+            int shots = m_driver.HoleOut();
+            MiniGolfScoreResumeScreen score = (MiniGolfScoreResumeScreen)m_driver.ActiveScreen;
+            m_driver.Until(() => GameDriver.Field(score, "m_score_phase").ToString() == "END", "the score count");
+
+            // B saves the record to the slot's file, then the next stage with no record loads.
+            m_driver.Press(Buttons.B);
+            m_driver.Until(() => m_driver.ActiveScreen is SavingScreen, "the saving screen");
+            m_driver.Until(() => m_driver.Phase == "PLAY" && m_driver.LevelStatus == "RUNNING", "Earth 2 running", 180);
+            string saved = File.ReadAllText(Path.Combine(Container, "saved_game_data_0.xml"));
+            Assert.Contains("<id>A1</id>", saved);
+            Assert.Contains("<score>" + score.StageScore + "</score>", saved);
+            Assert.Contains("<shoots_num>" + shots + "</shoots_num>", saved);
+            Assert.Equal(1, (int)GameDriver.Field(m_driver.Game, "m_curr_stage_index"));
+
+            // Pause: Select stage (the third item, open in full mode) leaves the hole for stage
+            // select, which shows Earth 1's record.
+            m_driver.Press(Buttons.Start);
+            m_driver.UntilScreen<MiniGolfGamePausedScreen>("PAUSED");
+            m_driver.Press(Buttons.DPadDown);
+            m_driver.Press(Buttons.DPadDown);
+            m_driver.Press(Buttons.A);
+            m_driver.UntilScreen<MiniGolfStageSelectScreen>("STAGE_SELECT");
+            Assert.Equal(1, ((MiniGolfStageSelectScreen)m_driver.ActiveScreen).CurrStageIndex);
+            m_driver.Press(Buttons.DPadLeft);
+            Assert.Equal(score.StageScore.ToString("N0"), Label("m_stage_score_label"));
+        }
+
+        [Fact]
         public void LosingTheWindowFocusForcesAPauseAndRegainingItResumesTheSameScreen()
         {
             ToSavedGames();

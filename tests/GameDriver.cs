@@ -4,8 +4,10 @@ using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
+using OBTANOR.XNA.Level;
 using OBTANOR.XNA.Screen;
 using Stubs;
 
@@ -16,7 +18,7 @@ namespace MiniGolf.Tests
     /// frame at a time on the tests' game thread.
     /// Storage goes to a temporary folder. Input goes through the virtual pad, as a player's would.
     /// </summary>
-    public sealed class GameDriver : IDisposable
+    internal sealed class GameDriver : IDisposable
     {
         [DllImport("libSDL2-2.0.so.0")]
         private static extern void SDL_PumpEvents();
@@ -177,6 +179,78 @@ namespace MiniGolf.Tests
             UntilScreen<SplashTrialScreen>("SPLASH_TRIAL");
             Press(Buttons.B);
             UntilScreen<MiniGolfMainMenuScreen>("MAIN_MENU");
+        }
+
+        /// <summary>The hole being played, and its status by name.</summary>
+        public MiniGolfLevel Level { get { return ((MiniGolfGameScreen)Field(m_game, "m_playScreen")).Level; } }
+
+        public string LevelStatus { get { return Level.Status.ToString(); } }
+
+        public SphereModel Ball { get { return (SphereModel)Field(Level, "m_sphere"); } }
+
+        private float Strength { get { return (float)Field(Level, "m_shooter_trasl"); } }
+
+        public string ShootStatus { get { return Field(Level, "m_shoot_status").ToString(); } }
+
+        /// <summary>Angle (about Y) from the club's shot direction to the point, from the ball.</summary>
+        private float AimError(Vector3 point)
+        {
+            Vector3 aim = Vector3.Transform(-Vector3.UnitX, ((ModelEx)Field(Level, "m_shoot_model")).DynamicRotation);
+            Vector3 to = point - Ball.Position;
+            return MathHelper.WrapAngle((float)(Math.Atan2(to.Z, -to.X) - Math.Atan2(aim.Z, -aim.X)));
+        }
+
+        /// <summary>
+        /// One shot as a player makes it: the left stick turns the club towards the point, the
+        /// shoulder buttons set the strength for the distance (watching the strength bar), A
+        /// shoots; then wait until the ball stops or the hole leaves play.
+        /// </summary>
+        public void Shoot(Vector3 point, float distance)
+        {
+            Until(() => LevelStatus == "RUNNING" && ShootStatus == "WAIT_FOR_SHOOT", "ready to shoot", 60);
+            // The pad's dead zone takes 0.24 off the stick, the level's another 0.1.
+            for (int frame = 0; frame < 200; ++frame)
+            {
+                float error = 0;
+                Run(() => error = AimError(point));
+                if (Math.Abs(error) < 0.015f)
+                    break;
+                Run(() => Pad.SetLeftStick(new Vector2(Math.Sign(error) * MathHelper.Clamp(Math.Abs(error) * 2, 0.35f, 1f), 0)));
+                Frames(1);
+                Run(() => Pad.SetLeftStick(Vector2.Zero));
+            }
+            // Strength 0.075 rolls about 2.2 m on the grass, 0.15 (the most) about 5.7 m.
+            float strength = MathHelper.Clamp(0.028f + distance / 46.7f, 0.02f, 0.15f);
+            Buttons shoulder = Strength < strength ? Buttons.RightShoulder : Buttons.LeftShoulder;
+            Run(() => Pad.SetButton(shoulder, true));
+            Until(() => shoulder == Buttons.RightShoulder ? Strength >= strength : Strength <= strength, "the strength");
+            Run(() => Pad.SetButton(shoulder, false));
+            Press(Buttons.A);
+            Until(() => Phase != "PLAY" || LevelStatus != "RUNNING" ||
+                                 ShootStatus == "WAIT_FOR_SHOOT" && Ball.V.LengthSquared() == 0,
+                           "the ball stopping", 60);
+        }
+
+        public float DistanceTo(Vector3 point)
+        {
+            return Vector2.Distance(new Vector2(Ball.Position.X, Ball.Position.Z), new Vector2(point.X, point.Z));
+        }
+
+        /// <summary>
+        /// Plays the running hole to its score screen: each shot aims at the cup, a little past
+        /// it. Returns the number of shots.
+        /// </summary>
+        public int HoleOut()
+        {
+            Vector3 cup = ((TerrainModel)Field(Level, "m_terrain")).TargetPos;
+            int shots = 0;
+            while (Phase == "PLAY" && LevelStatus == "RUNNING" && shots < 8)
+            {
+                Shoot(cup, DistanceTo(cup) + 0.3f);
+                shots++;
+            }
+            Until(() => Phase == "WAIT_SCORE_RESUME", "the score screen after " + shots + " shots, level " + LevelStatus, 60);
+            return shots;
         }
 
         public void Dispose()

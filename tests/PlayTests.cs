@@ -16,19 +16,12 @@ namespace MiniGolf.Tests
             m_driver.Dispose();
         }
 
-        private MiniGolfLevel Level
-        {
-            get { return ((MiniGolfGameScreen)GameDriver.Field(m_driver.Game, "m_playScreen")).Level; }
-        }
-
-        private string Status { get { return Level.Status.ToString(); } }
-
         /// <summary>Main menu → Game play: the first trial stage loads, its tour ends in play.</summary>
         private void ToRunningHole()
         {
             m_driver.ToMainMenu();
             m_driver.Press(Buttons.A);
-            m_driver.Until(() => m_driver.Phase == "PLAY" && Status == "RUNNING", "the hole running after its tour", 180);
+            m_driver.Until(() => m_driver.Phase == "PLAY" && m_driver.LevelStatus == "RUNNING", "the hole running after its tour", 180);
         }
 
         [Fact]
@@ -37,48 +30,16 @@ namespace MiniGolf.Tests
             ToRunningHole();
 
             Assert.IsType<MiniGolfGameScreen>(m_driver.ActiveScreen);
-            MiniGolfThemeData theme = (MiniGolfThemeData)GameDriver.Field(Level, "m_theme_data");
-            Assert.Equal("A1", theme.stage_list[(int)GameDriver.Field(Level, "m_stage_index")].id);
-        }
-
-        private SphereModel Ball { get { return (SphereModel)GameDriver.Field(Level, "m_sphere"); } }
-
-        private float Strength { get { return (float)GameDriver.Field(Level, "m_shooter_trasl"); } }
-
-        /// <summary>
-        /// One shot as a player makes it: the shoulder buttons set the strength (watching the
-        /// strength bar), A shoots; then wait until the golfer is ready again or the hole ends.
-        /// </summary>
-        private void Shoot(float strength)
-        {
-            m_driver.Until(() => Status == "RUNNING" && GameDriver.Field(Level, "m_shoot_status").ToString() == "WAIT_FOR_SHOOT", "ready to shoot", 60);
-            Buttons shoulder = Strength < strength ? Buttons.RightShoulder : Buttons.LeftShoulder;
-            m_driver.Run(() => m_driver.Pad.SetButton(shoulder, true));
-            m_driver.Until(() => shoulder == Buttons.RightShoulder ? Strength >= strength : Strength <= strength, "the strength");
-            m_driver.Run(() => m_driver.Pad.SetButton(shoulder, false));
-            m_driver.Press(Buttons.A);
-            m_driver.Until(() => m_driver.Phase != "PLAY" || Status != "RUNNING" ||
-                                 GameDriver.Field(Level, "m_shoot_status").ToString() == "WAIT_FOR_SHOOT" && Ball.V.LengthSquared() == 0,
-                           "the ball stopping", 60);
+            MiniGolfThemeData theme = (MiniGolfThemeData)GameDriver.Field(m_driver.Level, "m_theme_data");
+            Assert.Equal("A1", theme.stage_list[(int)GameDriver.Field(m_driver.Level, "m_stage_index")].id);
         }
 
         [Fact]
-        public void ShotsAlongTheLineIntoTheCupEndTheHoleWithItsScoresAndBGoesToTheNextTrialStage()
+        public void ShotsAtTheCupEndTheHoleWithItsScoresAndBGoesToTheNextTrialStage()
         {
             ToRunningHole();
-            Vector3 cup = ((TerrainModel)GameDriver.Field(Level, "m_terrain")).TargetPos;
+            int shots = m_driver.HoleOut();
 
-            // The first trial stage is straight: the ball leaves towards the cup; softer shots as
-            // it gets closer.
-            int shots = 0;
-            while (m_driver.Phase == "PLAY" && Status == "RUNNING" && shots < 8)
-            {
-                float distance = Vector2.Distance(new Vector2(Ball.Position.X, Ball.Position.Z), new Vector2(cup.X, cup.Z));
-                Shoot(distance > 4 ? 0.15f : distance > 1.5f ? 0.075f : 0.045f);
-                shots++;
-            }
-
-            m_driver.Until(() => m_driver.Phase == "WAIT_SCORE_RESUME", "the score screen after " + shots + " shots, level " + Status, 60);
             MiniGolfScoreResumeScreen score = (MiniGolfScoreResumeScreen)m_driver.ActiveScreen;
             m_driver.Until(() => GameDriver.Field(score, "m_score_phase").ToString() == "END", "the score count");
             Assert.Equal(shots, (int)GameDriver.Field(score, "m_num_shoots"));
@@ -86,9 +47,46 @@ namespace MiniGolf.Tests
             Assert.InRange(score.StageScore, 1000 + (8 - shots) * 100, 1000 + (8 - shots) * 100 + 1200);
 
             m_driver.Press(Buttons.B);
-            m_driver.Until(() => m_driver.Phase == "PLAY" && Status == "RUNNING", "the next trial stage running", 180);
-            MiniGolfThemeData theme = (MiniGolfThemeData)GameDriver.Field(Level, "m_theme_data");
-            Assert.Equal("A2", theme.stage_list[(int)GameDriver.Field(Level, "m_stage_index")].id);
+            m_driver.Until(() => m_driver.Phase == "PLAY" && m_driver.LevelStatus == "RUNNING", "the next trial stage running", 180);
+            MiniGolfThemeData theme = (MiniGolfThemeData)GameDriver.Field(m_driver.Level, "m_theme_data");
+            Assert.Equal("A2", theme.stage_list[(int)GameDriver.Field(m_driver.Level, "m_stage_index")].id);
+        }
+
+        [Fact]
+        public void BonusesHitByTheBallAddScoreAndTakeOffPlayTime()
+        {
+            ToRunningHole();
+
+            // The first stage's score bonus stands at (-3, 0.2, 0.5), its time bonus at (-6, 0.2, -0.5).
+            m_driver.Shoot(new Vector3(-3, 0, 0.5f), 3.6f);
+            Assert.Equal(200, m_driver.Level.Score);
+            Assert.Equal(200, m_driver.Level.ScoreBonus);
+
+            double before = 0;
+            m_driver.Until(() => m_driver.LevelStatus == "RUNNING" && m_driver.ShootStatus == "WAIT_FOR_SHOOT", "ready to shoot", 60);
+            m_driver.Run(() => before = m_driver.Level.PlayTime);
+            m_driver.Shoot(new Vector3(-6, 0, -0.5f), m_driver.DistanceTo(new Vector3(-6, 0, -0.5f)) + 1.5f);
+            Assert.True(m_driver.Level.PlayTime < before, "play time " + m_driver.Level.PlayTime + " ms, before the shot " + before);
+        }
+
+        [Fact]
+        public void AShotOutOfBoundsRestartsFromTheLastShotWithThePenalty()
+        {
+            ToRunningHole();
+
+            // The first stage's -z wall has a gap at x -5..-4 onto a pond (out of bounds).
+            for (int shots = 0; shots < 4 && (m_driver.Ball.Position.X > -4.15f || m_driver.Ball.Position.X < -4.85f); ++shots)
+                m_driver.Shoot(new Vector3(-4.5f, 0, m_driver.Ball.Position.Z), m_driver.DistanceTo(new Vector3(-4.5f, 0, m_driver.Ball.Position.Z)));
+            Assert.InRange(m_driver.Ball.Position.X, -4.85f, -4.15f);
+            Vector3 lastShot = m_driver.Ball.Position;
+
+            m_driver.Shoot(new Vector3(lastShot.X, 0, -2.5f), 2.5f);
+            m_driver.Until(() => m_driver.LevelStatus.StartsWith("OUT_OF_WORLD"), "out of bounds");
+            m_driver.Until(() => m_driver.LevelStatus == "RUNNING" && m_driver.ShootStatus == "WAIT_FOR_SHOOT", "the hole running again", 60);
+
+            Assert.True(Vector3.Distance(lastShot, m_driver.Ball.Position) < 0.01f, "ball at " + m_driver.Ball.Position + ", last shot at " + lastShot);
+            Assert.Equal(-200, m_driver.Level.ScorePenalty);
+            Assert.Equal(-200, m_driver.Level.Score);
         }
 
         [Fact]
@@ -98,11 +96,11 @@ namespace MiniGolf.Tests
 
             m_driver.Press(Buttons.Start);
             m_driver.UntilScreen<MiniGolfGamePausedScreen>("PAUSED");
-            Assert.Equal("STOPPED", Status);
+            Assert.Equal("STOPPED", m_driver.LevelStatus);
 
             // Continue is the pause menu's first item.
             m_driver.Press(Buttons.A);
-            m_driver.Until(() => m_driver.Phase == "PLAY" && Status == "RUNNING", "the hole running again");
+            m_driver.Until(() => m_driver.Phase == "PLAY" && m_driver.LevelStatus == "RUNNING", "the hole running again");
             Assert.IsType<MiniGolfGameScreen>(m_driver.ActiveScreen);
         }
     }

@@ -861,7 +861,7 @@ namespace OBTANOR.XNA.Level
                     //
                     if (m_cameraTourIndex >= m_cameraPointTourList.Count)
                     {
-                        // Hold on the last point for 1.5 s before switching to RUNNING.
+                        // Hold on the last point for 1.5 s before starting to run.
                         m_cameraTourEndTOut = totalMillisec + CAMERA_TOUR_END_DELAY;                        
                         Status = STATUS.CAMERA_TOUR_WAIT_END_DELAY;
                         break;
@@ -878,7 +878,8 @@ namespace OBTANOR.XNA.Level
                     //
                     if (totalMillisec >= m_cameraTourEndTOut)
                     {
-                        Status = STATUS.RUNNING;
+                        // START_RUNNING, so the level sets its playing camera before RUNNING.
+                        Status = STATUS.START_RUNNING;
                     }
                     break;
             }

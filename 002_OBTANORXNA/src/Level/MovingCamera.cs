@@ -254,9 +254,10 @@ namespace OBTANOR.XNA.Level
             Vector3 dir = targetPos - m_position;
 
             // Once the camera reaches the point the direction cannot be normalized, so it stops
-            // there.
-            if (dir.LengthSquared() < 1e-8f)
+            // there; a step as long as the way left also ends there.
+            if (dir.LengthSquared() < 1e-8f || dir.Length() <= speed * elapsedMillisec * 0.001f)
             {
+                m_position = targetPos;
                 m_velocity = Vector3.Zero;
                 m_is_in_position = true;
                 return;
