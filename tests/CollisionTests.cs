@@ -150,6 +150,29 @@ namespace MiniGolf.Tests
         }
 
         [Fact]
+        public void AMeshImpulseKicksTheBallOutLikeABumper()
+        {
+            m_gpu.Run(() =>
+            {
+                float[] speeds = new float[2];
+                float mass = 0;
+                for (int i = 0; i < 2; ++i)
+                {
+                    ModelMesh wall = Wall();
+                    TestLevel level = LevelWith(wall, 0, Matrix.Identity);
+                    ((ModelMeshEx)wall.Tag).m_impulse = i == 0 ? 0 : 0.05f;
+                    level.Impulse = new Vector3(20, 0, 0);
+                    SphereModel ball = Ball(level, new Vector3(0.4f, 2, 0));
+                    Step(level, ball, new List<CollisionHit>(), out ModelEx.COLLISION_TYPE type);
+                    speeds[i] = ball.V.X;
+                    mass = ball.Mass;
+                }
+                // The bounce gains the impulse over the ball's mass, along the wall's normal (-x).
+                Assert.Equal(speeds[0] - 0.05f / mass, speeds[1], 3);
+            });
+        }
+
+        [Fact]
         public void BallMovingIntoTheBackOfAWallPassesThrough()
         {
             m_gpu.Run(() =>

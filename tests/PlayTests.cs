@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using OBTANOR.XNA.Level;
@@ -52,20 +53,32 @@ namespace MiniGolf.Tests
             Assert.Equal("A2", theme.stage_list[(int)GameDriver.Field(m_driver.Level, "m_stage_index")].id);
         }
 
+        /// <summary>Shots at the bonus until the ball takes it; the play time before the last shot.</summary>
+        private double ShootUntilTaken(BonusModel bonus)
+        {
+            double before = 0;
+            Vector3 at = bonus.BoundingSphere.Center;
+            for (int shots = 0; shots < 4 && bonus.Visible; ++shots)
+            {
+                m_driver.Until(() => m_driver.LevelStatus == "RUNNING" && m_driver.ShootStatus == "WAIT_FOR_SHOOT", "ready to shoot", 60);
+                m_driver.Run(() => before = m_driver.Level.PlayTime);
+                m_driver.Shoot(new Vector3(at.X, 0, at.Z), m_driver.DistanceTo(at) + 1.5f);
+            }
+            Assert.False(bonus.Visible);
+            return before;
+        }
+
         [Fact]
         public void BonusesHitByTheBallAddScoreAndTakeOffPlayTime()
         {
             ToRunningHole();
+            List<BonusModel> bonuses = (List<BonusModel>)GameDriver.Field(m_driver.Level, "m_bonus_list");
 
-            // The first stage's score bonus stands at (-3, 0.2, 0.5), its time bonus at (-6, 0.2, -0.5).
-            m_driver.Shoot(new Vector3(-3, 0, 0.5f), 3.6f);
+            ShootUntilTaken(bonuses.Find(bonus => bonus is ScoreBonusModel));
             Assert.Equal(200, m_driver.Level.Score);
             Assert.Equal(200, m_driver.Level.ScoreBonus);
 
-            double before = 0;
-            m_driver.Until(() => m_driver.LevelStatus == "RUNNING" && m_driver.ShootStatus == "WAIT_FOR_SHOOT", "ready to shoot", 60);
-            m_driver.Run(() => before = m_driver.Level.PlayTime);
-            m_driver.Shoot(new Vector3(-6, 0, -0.5f), m_driver.DistanceTo(new Vector3(-6, 0, -0.5f)) + 1.5f);
+            double before = ShootUntilTaken(bonuses.Find(bonus => bonus is TimeBonusModel));
             Assert.True(m_driver.Level.PlayTime < before, "play time " + m_driver.Level.PlayTime + " ms, before the shot " + before);
         }
 
@@ -74,13 +87,12 @@ namespace MiniGolf.Tests
         {
             ToRunningHole();
 
-            // The first stage's -z wall has a gap at x -5..-4 onto a pond (out of bounds).
-            for (int shots = 0; shots < 4 && (m_driver.Ball.Position.X > -4.15f || m_driver.Ball.Position.X < -4.85f); ++shots)
-                m_driver.Shoot(new Vector3(-4.5f, 0, m_driver.Ball.Position.Z), m_driver.DistanceTo(new Vector3(-4.5f, 0, m_driver.Ball.Position.Z)));
-            Assert.InRange(m_driver.Ball.Position.X, -4.85f, -4.15f);
+            // A first shot leaves the tee; the next goes through the middle of the gap in the first
+            // stage's -z wall (x -5..-4) onto the pond beyond it, out of bounds.
+            m_driver.Shoot(new Vector3(-3, 0, 0), 2.5f);
             Vector3 lastShot = m_driver.Ball.Position;
-
-            m_driver.Shoot(new Vector3(lastShot.X, 0, -2.5f), 2.5f);
+            Vector3 gap = new Vector3(-4.5f, 0, -1.25f);
+            m_driver.Shoot(lastShot + (gap - lastShot) * 2, m_driver.DistanceTo(gap) + 1.5f);
             m_driver.Until(() => m_driver.LevelStatus.StartsWith("OUT_OF_WORLD"), "out of bounds");
             m_driver.Until(() => m_driver.LevelStatus == "RUNNING" && m_driver.ShootStatus == "WAIT_FOR_SHOOT", "the hole running again", 60);
 
