@@ -227,8 +227,8 @@ namespace MiniGolf.Tests
             Run(() => Pad.SetButton(shoulder, false));
             Press(Buttons.A);
             Until(() => Phase != "PLAY" || LevelStatus != "RUNNING" ||
-                                 ShootStatus == "WAIT_FOR_SHOOT" && Ball.V.LengthSquared() == 0,
-                           "the ball stopping", 60);
+                        ShootStatus == "WAIT_FOR_SHOOT" && Ball.V.LengthSquared() == 0,
+                  "the ball stopping", 60);
         }
 
         public float DistanceTo(Vector3 point)
