@@ -1,11 +1,8 @@
 using System;
 using System.IO;
-using System.Reflection;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
-using OBTANOR.XNA.Audio;
 using OBTANOR.XNA.Screen;
 using OBTANOR.XNA.Vibration;
 using Xunit;
@@ -60,12 +57,6 @@ namespace MiniGolf.Tests
             return ((Label)GameDriver.Field(m_driver.ActiveScreen, name)).Text;
         }
 
-        private float Volume(Func<AudioManager, AudioCategory> category)
-        {
-            object boxed = category((AudioManager)GameDriver.Field(m_driver.Game, "m_audio_manager"));
-            return ((float[])typeof(AudioCategory).GetField("_volume", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(boxed))[0];
-        }
-
         private bool Vibration { get { return ((VibrationManager)GameDriver.Field(m_driver.Game, "m_vibration_manager")).Enabled; } }
 
         /// <summary>A saved game with one record: theme A, stage A1.</summary>
@@ -102,8 +93,8 @@ namespace MiniGolf.Tests
             ToFullModeMainMenu();
             Assert.True(Directory.Exists(Container));
             Assert.False(File.Exists(Path.Combine(Container, "saved_game_options.xml")));
-            Assert.Equal(1.0f, Volume(a => a.MusicCategory));
-            Assert.Equal(1.0f, Volume(a => a.EffectCategory));
+            Assert.Equal(1.0f, m_driver.Volume(a => a.MusicCategory));
+            Assert.Equal(1.0f, m_driver.Volume(a => a.EffectCategory));
             Assert.True(Vibration);
 
             // Options: music one step down, brightness one step up, vibration off; Back saves.
@@ -126,8 +117,8 @@ namespace MiniGolf.Tests
             // The next start loads them from the file and applies them.
             m_driver.Restart();
             ToFullModeMainMenu();
-            Assert.InRange(Volume(a => a.MusicCategory), 0.8f, 0.95f);
-            Assert.Equal(1.0f, Volume(a => a.EffectCategory));
+            Assert.InRange(m_driver.Volume(a => a.MusicCategory), 0.8f, 0.95f);
+            Assert.Equal(1.0f, m_driver.Volume(a => a.EffectCategory));
             Assert.Equal(brightness, m_driver.ActiveScreen.Brightness, 3);
             Assert.False(Vibration);
         }
@@ -221,15 +212,14 @@ namespace MiniGolf.Tests
             m_driver.Press(Buttons.A);
             m_driver.UntilScreen<MiniGolfStageSelectScreen>("STAGE_SELECT");
             m_driver.Press(Buttons.A);
-            m_driver.Until(() => m_driver.Phase == "PLAY" && m_driver.LevelStatus == "RUNNING", "Earth 1 running after its tour", 180);
+            m_driver.UntilHoleRunning("Earth 1 running after its tour");
             int shots = m_driver.HoleOut();
             MiniGolfScoreResumeScreen score = (MiniGolfScoreResumeScreen)m_driver.ActiveScreen;
-            m_driver.Until(() => GameDriver.Field(score, "m_score_phase").ToString() == "END", "the score count");
 
             // B saves the record to the slot's file, then the next stage with no record loads.
             m_driver.Press(Buttons.B);
             m_driver.Until(() => m_driver.ActiveScreen is SavingScreen, "the saving screen");
-            m_driver.Until(() => m_driver.Phase == "PLAY" && m_driver.LevelStatus == "RUNNING", "Earth 2 running", 180);
+            m_driver.UntilHoleRunning("Earth 2 running");
             string saved = File.ReadAllText(Path.Combine(Container, "saved_game_data_0.xml"));
             Assert.Contains("<id>A1</id>", saved);
             Assert.Contains("<score>" + score.StageScore + "</score>", saved);

@@ -7,6 +7,7 @@ using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
+using OBTANOR.XNA.Audio;
 using OBTANOR.XNA.Level;
 using OBTANOR.XNA.Screen;
 using Stubs;
@@ -181,6 +182,13 @@ namespace MiniGolf.Tests
             UntilScreen<MiniGolfMainMenuScreen>("MAIN_MENU");
         }
 
+        /// <summary>The volume of an audio category of the game's audio manager.</summary>
+        public float Volume(Func<AudioManager, AudioCategory> category)
+        {
+            object boxed = category((AudioManager)Field(m_game, "m_audio_manager"));
+            return ((float[])typeof(AudioCategory).GetField("_volume", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(boxed))[0];
+        }
+
         /// <summary>The hole being played, and its status by name.</summary>
         public MiniGolfLevel Level { get { return ((MiniGolfGameScreen)Field(m_game, "m_playScreen")).Level; } }
 
@@ -191,6 +199,18 @@ namespace MiniGolf.Tests
         private float Strength { get { return (float)Field(Level, "m_shooter_trasl"); } }
 
         public string ShootStatus { get { return Field(Level, "m_shoot_status").ToString(); } }
+
+        /// <summary>Waits until a hole is being played (a load and its tour take a while).</summary>
+        public void UntilHoleRunning(string what)
+        {
+            Until(() => Phase == "PLAY" && LevelStatus == "RUNNING", what, 180);
+        }
+
+        /// <summary>Waits until the golfer is ready for the next shot.</summary>
+        public void UntilReadyToShoot(string what)
+        {
+            Until(() => LevelStatus == "RUNNING" && ShootStatus == "WAIT_FOR_SHOOT", what, 60);
+        }
 
         /// <summary>Angle (about Y) from the club's shot direction to the point, from the ball.</summary>
         private float AimError(Vector3 point)
@@ -207,7 +227,7 @@ namespace MiniGolf.Tests
         /// </summary>
         public void Shoot(Vector3 point, float distance)
         {
-            Until(() => LevelStatus == "RUNNING" && ShootStatus == "WAIT_FOR_SHOOT", "ready to shoot", 60);
+            UntilReadyToShoot("ready to shoot");
             // The pad's dead zone takes 0.24 off the stick, the level's another 0.1.
             for (int frame = 0; frame < 200; ++frame)
             {
@@ -237,8 +257,8 @@ namespace MiniGolf.Tests
         }
 
         /// <summary>
-        /// Plays the running hole to its score screen: each shot aims at the cup, a little past
-        /// it. Returns the number of shots.
+        /// Plays the running hole to its score screen and waits for its count: each shot aims at
+        /// the cup, a little past it. Returns the number of shots.
         /// </summary>
         public int HoleOut()
         {
@@ -250,6 +270,7 @@ namespace MiniGolf.Tests
                 shots++;
             }
             Until(() => Phase == "WAIT_SCORE_RESUME", "the score screen after " + shots + " shots, level " + LevelStatus, 60);
+            Until(() => Field(ActiveScreen, "m_score_phase").ToString() == "END", "the score count");
             return shots;
         }
 

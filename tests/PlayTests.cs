@@ -22,7 +22,7 @@ namespace MiniGolf.Tests
         {
             m_driver.ToMainMenu();
             m_driver.Press(Buttons.A);
-            m_driver.Until(() => m_driver.Phase == "PLAY" && m_driver.LevelStatus == "RUNNING", "the hole running after its tour", 180);
+            m_driver.UntilHoleRunning("the hole running after its tour");
         }
 
         [Fact]
@@ -42,13 +42,12 @@ namespace MiniGolf.Tests
             int shots = m_driver.HoleOut();
 
             MiniGolfScoreResumeScreen score = (MiniGolfScoreResumeScreen)m_driver.ActiveScreen;
-            m_driver.Until(() => GameDriver.Field(score, "m_score_phase").ToString() == "END", "the score count");
             Assert.Equal(shots, (int)GameDriver.Field(score, "m_num_shoots"));
             // Saved shots, saved time and completion: 100 a shot under 8, 10 a second under 120, 1000.
             Assert.InRange(score.StageScore, 1000 + (8 - shots) * 100, 1000 + (8 - shots) * 100 + 1200);
 
             m_driver.Press(Buttons.B);
-            m_driver.Until(() => m_driver.Phase == "PLAY" && m_driver.LevelStatus == "RUNNING", "the next trial stage running", 180);
+            m_driver.UntilHoleRunning("the next trial stage running");
             MiniGolfThemeData theme = (MiniGolfThemeData)GameDriver.Field(m_driver.Level, "m_theme_data");
             Assert.Equal("A2", theme.stage_list[(int)GameDriver.Field(m_driver.Level, "m_stage_index")].id);
         }
@@ -60,7 +59,7 @@ namespace MiniGolf.Tests
             Vector3 at = bonus.BoundingSphere.Center;
             for (int shots = 0; shots < 4 && bonus.Visible; ++shots)
             {
-                m_driver.Until(() => m_driver.LevelStatus == "RUNNING" && m_driver.ShootStatus == "WAIT_FOR_SHOOT", "ready to shoot", 60);
+                m_driver.UntilReadyToShoot("ready to shoot");
                 m_driver.Run(() => before = m_driver.Level.PlayTime);
                 m_driver.Shoot(new Vector3(at.X, 0, at.Z), m_driver.DistanceTo(at) + 1.5f);
             }
@@ -94,7 +93,7 @@ namespace MiniGolf.Tests
             Vector3 gap = new Vector3(-4.5f, 0, -1.25f);
             m_driver.Shoot(lastShot + (gap - lastShot) * 2, m_driver.DistanceTo(gap) + 1.5f);
             m_driver.Until(() => m_driver.LevelStatus.StartsWith("OUT_OF_WORLD"), "out of bounds");
-            m_driver.Until(() => m_driver.LevelStatus == "RUNNING" && m_driver.ShootStatus == "WAIT_FOR_SHOOT", "the hole running again", 60);
+            m_driver.UntilReadyToShoot("the hole running again");
 
             Assert.True(Vector3.Distance(lastShot, m_driver.Ball.Position) < 0.01f, "ball at " + m_driver.Ball.Position + ", last shot at " + lastShot);
             Assert.Equal(-200, m_driver.Level.ScorePenalty);

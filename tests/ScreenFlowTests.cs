@@ -1,8 +1,6 @@
 using System;
-using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
-using OBTANOR.XNA.Audio;
 using OBTANOR.XNA.Screen;
 using Xunit;
 
@@ -16,13 +14,6 @@ namespace MiniGolf.Tests
         public void Dispose()
         {
             m_driver.Dispose();
-        }
-
-        private float Volume(Func<AudioManager, AudioCategory> category)
-        {
-            AudioManager audio = (AudioManager)GameDriver.Field(m_driver.Game, "m_audio_manager");
-            object boxed = category(audio);
-            return ((float[])typeof(AudioCategory).GetField("_volume", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(boxed))[0];
         }
 
         [Fact]
@@ -65,7 +56,7 @@ namespace MiniGolf.Tests
             m_driver.Press(Buttons.DPadDown);
             m_driver.Press(Buttons.A);
             m_driver.UntilScreen<MiniGolfOptionsMenuScreen>("OPTIONS");
-            Assert.Equal(1.0f, Volume(a => a.MusicCategory));
+            Assert.Equal(1.0f, m_driver.Volume(a => a.MusicCategory));
 
             // Music, then effects, one step down each; then brightness one step up.
             m_driver.Press(Buttons.DPadLeft);
@@ -75,8 +66,8 @@ namespace MiniGolf.Tests
             float brightness_before = m_driver.ActiveScreen.Brightness;
             m_driver.Press(Buttons.DPadRight);
 
-            Assert.InRange(Volume(a => a.MusicCategory), 0.8f, 0.95f);
-            Assert.InRange(Volume(a => a.EffectCategory), 0.8f, 0.95f);
+            Assert.InRange(m_driver.Volume(a => a.MusicCategory), 0.8f, 0.95f);
+            Assert.InRange(m_driver.Volume(a => a.EffectCategory), 0.8f, 0.95f);
             Assert.True(m_driver.ActiveScreen.Brightness > brightness_before);
         }
     }
