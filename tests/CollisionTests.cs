@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using OBTANOR.XNA.Collisions;
+using OBTANOR.XNA.Helper.Geometry;
 using OBTANOR.XNA.Level;
 using Xunit;
 
@@ -109,6 +110,20 @@ namespace MiniGolf.Tests
                 // Gravity moved it into the floor; the pushback along the normal undoes that.
                 AssertNear(new Vector3(1, Radius, -2), ball.Position);
                 Assert.True(ball.V.Y > 0, $"vertical speed after the bounce: {ball.V.Y}");
+            });
+        }
+
+        [Fact]
+        public void ModelBoundingBoxCoversItsMeshesAwayFromTheOrigin()
+        {
+            m_gpu.Run(() =>
+            {
+                ModelMesh mesh = TestModels.Quad(m_gpu.Device, "FLOOR",
+                    new Vector3(2, 1, 2), new Vector3(4, 1, 2), new Vector3(4, 1, 4), new Vector3(2, 1, 4));
+                ModelData data = new ModelData(new TestModels.InMemoryContent(TestModels.Model(m_gpu.Device, mesh)),
+                    m_gpu.Device, null, null, null, "terrain", true);
+
+                Assert.Equal(new BoundingBox(new Vector3(2, 1, 2), new Vector3(4, 1, 4)), data.BoundingBox);
             });
         }
 
@@ -261,6 +276,24 @@ namespace MiniGolf.Tests
             Assert.True(hit);
             Assert.Equal(CollisionGrid.COLLISION_TYPE.EXTERNAL_LIMITS, type);
             Assert.Empty(hits);
+        }
+
+        [Fact]
+        public void GridBuiltByStepsCollidesWithATriangleInTheRemainderAtItsMaxSide()
+        {
+            // Steps of 1 over x 0..2.5; a floor triangle at y 0.5 in x 2.1..2.4, past the two whole
+            // steps, visible side up.
+            CollisionGrid grid = new CollisionGrid(1f, 1f, 1f, new BoundingBox(Vector3.Zero, new Vector3(2.5f, 1, 1)),
+                new BoundingBox(new Vector3(-10), new Vector3(10)));
+            ModelMesh mesh = new ModelMesh(null, new List<ModelMeshPart>()) { Tag = new ModelMeshEx() };
+            grid.Add(new Triangle(new Vector3(2.1f, 0.5f, 0.1f), new Vector3(2.4f, 0.5f, 0.1f), new Vector3(2.1f, 0.5f, 0.4f), mesh));
+            List<CollisionHit> hits = new List<CollisionHit>();
+            CollisionGrid.COLLISION_TYPE type = CollisionGrid.COLLISION_TYPE.NONE;
+
+            grid.CheckCollisions(new Vector3(2.2f, 0.9f, 0.2f), new BoundingSphere(new Vector3(2.2f, 0.6f, 0.2f), 0.2f),
+                hits, ref type, Vector3.One, Vector3.Zero, Matrix.Identity);
+
+            Assert.Single(hits);
         }
     }
 }

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using OBTANOR.XNA.Screen;
 using OBTANOR.XNA.Vibration;
@@ -161,6 +163,10 @@ namespace MiniGolf.Tests
             Assert.False(File.Exists(saved));
             Assert.Equal("GAME_SELECT", m_driver.Phase);
             Assert.Equal("------", Label("m_game_score_label"));
+            // The old list is disposed; the textures it shared with the new one through the
+            // screen's content manager are not.
+            object items = GameDriver.Field(GameDriver.Field(GameDriver.Field(m_driver.ActiveScreen, "m_game_select_menu"), "m_widget_container"), "m_widgets_list");
+            Assert.All((List<Widget>)items, item => Assert.False(((Texture2D)GameDriver.Field(item, "m_texture")).IsDisposed));
 
             // An empty slot starts a new game: stage select, no file written yet.
             m_driver.Press(Buttons.A);
@@ -197,7 +203,9 @@ namespace MiniGolf.Tests
             m_driver.Press(Buttons.A);
             m_driver.UntilScreen<MiniGolfStageSelectScreen>("STAGE_SELECT");
             m_driver.Press(Buttons.DPadRight);
+            // B pressed during the exit that A started does not turn it into a back.
             m_driver.Press(Buttons.A);
+            m_driver.Press(Buttons.B);
             // Stops there: the hole itself is the play flow's.
             m_driver.Until(() => m_driver.Phase == "LOAD_GAME_DATA", "the stage to load");
             Assert.Equal(0, (int)GameDriver.Field(m_driver.Game, "m_curr_theme_index"));
@@ -237,6 +245,26 @@ namespace MiniGolf.Tests
             Assert.Equal(1, ((MiniGolfStageSelectScreen)m_driver.ActiveScreen).CurrStageIndex);
             m_driver.Press(Buttons.DPadLeft);
             Assert.Equal(score.StageScore.ToString("N0"), Label("m_stage_score_label"));
+        }
+
+        [Fact]
+        public void AHoleWhoseRecordCannotBeWrittenSaysSoAndGoesOnToTheNextStage()
+        {
+            ToSavedGames();
+            m_driver.Press(Buttons.A);
+            m_driver.UntilScreen<MiniGolfStageSelectScreen>("STAGE_SELECT");
+            m_driver.Press(Buttons.A);
+            m_driver.UntilHoleRunning("Earth 1 running after its tour");
+            m_driver.HoleOut();
+
+            // A folder where the slot's file goes: the save fails, the box says so; Exit goes on.
+            Directory.CreateDirectory(Path.Combine(Container, "saved_game_data_0.xml"));
+            m_driver.Press(Buttons.B);
+            m_driver.Until(() => Guide.IsVisible, "the save error box");
+            Assert.Equal("SHOW_MESSAGE", m_driver.Phase);
+            m_driver.Press(Buttons.A);
+            m_driver.UntilHoleRunning("Earth 2 running");
+            Assert.Equal(1, (int)GameDriver.Field(m_driver.Game, "m_curr_stage_index"));
         }
 
         [Fact]
@@ -289,6 +317,17 @@ namespace MiniGolf.Tests
             Assert.Equal("SHOW_MESSAGE", m_driver.Phase);
             m_driver.Press(Buttons.A);
             m_driver.UntilScreen<MiniGolfMainMenuScreen>("MAIN_MENU");
+
+            // The device is back, but the options file cannot be written: the same box.
+            StorageConnected(true);
+            Directory.CreateDirectory(Path.Combine(Container, "saved_game_options.xml"));
+            m_driver.Press(Buttons.A);
+            m_driver.UntilScreen<MiniGolfOptionsMenuScreen>("OPTIONS");
+            m_driver.Press(Buttons.B);
+            m_driver.Until(() => Guide.IsVisible, "the save error box");
+            Assert.Equal("SHOW_MESSAGE", m_driver.Phase);
+            m_driver.Press(Buttons.A);
+            m_driver.UntilScreen<MiniGolfMainMenuScreen>("MAIN_MENU");
         }
 
         [Fact]
@@ -311,6 +350,10 @@ namespace MiniGolf.Tests
         public void QuitReturnsToTheTitleAndBackOnTheTitleExitsTheProgram()
         {
             ToSavedGames();
+            m_driver.Press(Buttons.Back);
+            m_driver.UntilScreen<SplashScreen>("SPLASH");
+            m_driver.Press(Buttons.Start);
+            m_driver.UntilScreen<MiniGolfMainMenuScreen>("MAIN_MENU");
             m_driver.Press(Buttons.Back);
             m_driver.UntilScreen<SplashScreen>("SPLASH");
             m_driver.Press(Buttons.Start);

@@ -74,6 +74,31 @@ namespace MiniGolf.Tests
         }
 
         [Fact]
+        public void SixteenBitIndicesAbove32767PointAtTheirVertices()
+        {
+            m_gpu.Run(() =>
+            {
+                GraphicsDevice device = m_gpu.Device;
+                VertexPosition[] positions = Enumerable.Range(0, 40000).Select(i => new VertexPosition(new Vector3(i, 0, 0))).ToArray();
+                VertexBuffer vb = new VertexBuffer(device, typeof(VertexPosition), positions.Length, BufferUsage.None);
+                vb.SetData(positions);
+                IndexBuffer ib = new IndexBuffer(device, IndexElementSize.SixteenBits, 3, BufferUsage.None);
+                ib.SetData(new ushort[] { 39999, 32768, 0 });
+#pragma warning disable CS0618 // the only way to build a part without the content pipeline
+                ModelMeshPart part = new ModelMeshPart { VertexBuffer = vb, IndexBuffer = ib, NumVertices = positions.Length, PrimitiveCount = 1 };
+#pragma warning restore CS0618
+                ModelMesh mesh = new ModelMesh(device, new List<ModelMeshPart> { part });
+                Matrix xform = Matrix.Identity;
+                List<Triangle> triangles = new List<Triangle>();
+
+                GeometryHelper.ExtractModelMeshPartData(mesh, part, ref xform, new List<Vector3>(), null, triangles);
+
+                Assert.Equal(new Vector3(39999, 0, 0), triangles[0].m_v0);
+                Assert.Equal(new Vector3(32768, 0, 0), triangles[0].m_v1);
+            });
+        }
+
+        [Fact]
         public void BoundingBoxFromTrianglesCoversEveryVertexOfEveryTriangle()
         {
             List<Triangle> triangles = new List<Triangle>

@@ -150,19 +150,19 @@ namespace MiniGolf.Tests
         }
 
         /// <summary>
-        /// A content manager that hands back the given model for any name, so ModelData can be
-        /// built without content files.
+        /// A content manager that hands back the given asset (a model, a texture) for any name, so
+        /// ModelData or a screen object can be built without content files.
         /// </summary>
         public sealed class InMemoryContent : ContentManager
         {
-            private readonly Model m_model;
-            public InMemoryContent(Model model) : base(new GameServiceContainer())
+            private readonly object m_asset;
+            public InMemoryContent(object asset) : base(new GameServiceContainer())
             {
-                m_model = model;
+                m_asset = asset;
             }
             public override T Load<T>(string assetName)
             {
-                return (T)(object)m_model;
+                return (T)m_asset;
             }
         }
     }

@@ -33,6 +33,11 @@ namespace MiniGolf.Tests
             Assert.IsType<MiniGolfGameScreen>(m_driver.ActiveScreen);
             MiniGolfThemeData theme = (MiniGolfThemeData)GameDriver.Field(m_driver.Level, "m_theme_data");
             Assert.Equal("A1", theme.stage_list[(int)GameDriver.Field(m_driver.Level, "m_stage_index")].id);
+
+            // The terrain is at unit scale: its sun energy and lamp range stay as its model has them.
+            object terrain = GameDriver.Field(m_driver.Level, "m_terrain");
+            Assert.Equal(0.8f, ((Vector4)GameDriver.Field(terrain, "m_sunColorAndEnergy")).W, 3);
+            Assert.Equal(4f, ((Vector4[])GameDriver.Field(terrain, "m_lampPosAndRange"))[0].W, 3);
         }
 
         [Fact]
@@ -46,7 +51,9 @@ namespace MiniGolf.Tests
             // Saved shots, saved time and completion: 100 a shot under 8, 10 a second under 120, 1000.
             Assert.InRange(score.StageScore, 1000 + (8 - shots) * 100, 1000 + (8 - shots) * 100 + 1200);
 
+            // Back pressed during the exit that B started does not turn it into a quit.
             m_driver.Press(Buttons.B);
+            m_driver.Press(Buttons.Back);
             m_driver.UntilHoleRunning("the next trial stage running");
             MiniGolfThemeData theme = (MiniGolfThemeData)GameDriver.Field(m_driver.Level, "m_theme_data");
             Assert.Equal("A2", theme.stage_list[(int)GameDriver.Field(m_driver.Level, "m_stage_index")].id);

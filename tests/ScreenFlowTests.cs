@@ -1,6 +1,10 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
+using OBTANOR.XNA.Audio;
 using OBTANOR.XNA.Screen;
 using Xunit;
 
@@ -22,6 +26,34 @@ namespace MiniGolf.Tests
             Assert.True(Guide.IsTrialMode);
             // ToMainMenu fails if a screen on the way does not come up.
             m_driver.ToMainMenu();
+        }
+
+        /// <summary>The emitters of an audio effect's playing cues.</summary>
+        private static List<object> Emitters(AudioEffect effect)
+        {
+            List<object> emitters = new List<object>();
+            foreach (object cue in (IEnumerable)GameDriver.Field(effect, "m_active_cue_list"))
+                emitters.Add(GameDriver.Field(cue, "m_emitter"));
+            return emitters;
+        }
+
+        [Fact]
+        public void ASoundStoppedAndThenSeenStoppedFreesItsEmitterOnce()
+        {
+            m_driver.Run(() =>
+            {
+                AudioEffect effect = new AudioEffect((AudioManager)GameDriver.Field(m_driver.Game, "m_audio_manager"), "Button_Accept");
+                effect.AddEvent(Vector3.Zero, Vector3.Zero, Vector3.Up);
+                effect.Stop();
+                effect.Update(0, 16);
+
+                // Two new sounds at once get two emitters.
+                effect.AddEvent(Vector3.Zero, Vector3.Zero, Vector3.Up);
+                effect.AddEvent(Vector3.One, Vector3.Zero, Vector3.Up);
+                List<object> emitters = Emitters(effect);
+                Assert.Equal(2, emitters.Count);
+                Assert.NotSame(emitters[0], emitters[1]);
+            });
         }
 
         [Fact]

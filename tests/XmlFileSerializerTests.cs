@@ -61,6 +61,19 @@ namespace MiniGolf.Tests
         }
 
         [Fact]
+        public void BackgroundSaveThatCannotWriteTheFileThrowsAtItsEnd()
+        {
+            string path = Path.Combine(m_folder, "taken.xml");
+            Directory.CreateDirectory(path);
+            XmlFileSerializer<SavedRecord> serializer = new XmlFileSerializer<SavedRecord>(path);
+
+            Assert.ThrowsAny<Exception>(() => serializer.EndSerialize(serializer.BeginSerialize(new SavedRecord())));
+            // The failure is not kept for the next save.
+            serializer.Filename = Path.Combine(m_folder, "free.xml");
+            serializer.EndSerialize(serializer.BeginSerialize(new SavedRecord()));
+        }
+
+        [Fact]
         public void BackgroundLoadOfAMissingFileGivesTheDefaultWithoutThrowing()
         {
             XmlFileSerializer<SavedRecord> serializer = new XmlFileSerializer<SavedRecord>(Path.Combine(m_folder, "missing.xml"));

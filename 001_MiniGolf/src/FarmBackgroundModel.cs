@@ -51,12 +51,12 @@ namespace MiniGolf
                 m_waterTimeout = totalMillisec + WATER_DELAY;
                 for (int i = 0; i < m_waterEffectPosList.Count; ++i)
                 {
-                    // Random.Next(-1, 1) returns only -1 or 0, so the jitter is -0.5 or 0 on X and
-                    // Z and never shifts the emitter the positive way.
+                    // Random.Next(-1, 2) returns -1, 0 or 1, so the jitter is -0.5, 0 or 0.5 on X
+                    // and Z, around the emitter.
                     Vector3 p = new Vector3(
-                        m_waterEffectPosList[i].X + m_rnd.Next(-1, 1) * 0.5f,
+                        m_waterEffectPosList[i].X + m_rnd.Next(-1, 2) * 0.5f,
                         m_waterEffectPosList[i].Y,
-                        m_waterEffectPosList[i].Z + m_rnd.Next(-1, 1) * 0.5f);
+                        m_waterEffectPosList[i].Z + m_rnd.Next(-1, 2) * 0.5f);
 
                     // Index i pairs m_waterEffectPosList with m_waterEffectList; ProcessMeshes
                     // adds to both lists together, so they stay the same length.

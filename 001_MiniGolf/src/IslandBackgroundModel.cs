@@ -127,18 +127,18 @@ namespace MiniGolf
                     VULCAN_ERUPTION_DELAY - 5000, VULCAN_ERUPTION_DELAY + 5000);
 
                 Vector3 p = new Vector3(
-                    m_vulcanEffectPos.X + m_rnd.Next(-2, 2),
+                    m_vulcanEffectPos.X + m_rnd.Next(-2, 3),
                     m_vulcanEffectPos.Y,
-                    m_vulcanEffectPos.Z + m_rnd.Next(-2, 2));
+                    m_vulcanEffectPos.Z + m_rnd.Next(-2, 3));
                 m_vulcanAudioEffect.AddEvent(p, Vector3.Zero, Vector3.Down);
                 m_vulcanEruptionEffect.AddEvent(p, Vector3.Zero,
                     m_rnd.Next((int)(m_vulcanEruptionEffect.ParticlesPerEvent * 0.7f),
                                (int)(m_vulcanEruptionEffect.ParticlesPerEvent * 1.3f)));
 
-                // Next(-1, 1) gives -1 or 0, so wind X and Z can only go down by 0.2 for each
-                // eruption.
-                m_windSpeed.X += m_rnd.Next(-1, 1) * 0.2f;
-                m_windSpeed.Z += m_rnd.Next(-1, 1) * 0.2f;
+                // Next(-1, 2) gives -1, 0 or 1, so wind X and Z change by up to 0.2 either way
+                // for each eruption.
+                m_windSpeed.X += m_rnd.Next(-1, 2) * 0.2f;
+                m_windSpeed.Z += m_rnd.Next(-1, 2) * 0.2f;
             }
 
             // Smoke is added every 100 ms and drifts with the current wind speed.
@@ -147,9 +147,9 @@ namespace MiniGolf
                 m_vulcanSmokeTimeout = totalMillisec + VULCAN_SMOKE_DELAY;
 
                 Vector3 p = new Vector3(
-                    m_vulcanEffectPos.X + m_rnd.Next(-2, 2),
+                    m_vulcanEffectPos.X + m_rnd.Next(-2, 3),
                     m_vulcanEffectPos.Y,
-                    m_vulcanEffectPos.Z + m_rnd.Next(-2, 2));
+                    m_vulcanEffectPos.Z + m_rnd.Next(-2, 3));
                 m_vulcanSmokeEffect.AddEvent(p, m_windSpeed);
             }
         }

@@ -1177,7 +1177,7 @@ namespace MiniGolf
 							m_result = Guide.BeginShowMessageBox(
 								m_player_index ,
 								"File load error" ,
-								string.Format( "An exception occurred while loading the game definitions file.\n{0}" , ex.Message ) ,
+								string.Format( "An exception occurred while loading the game options file.\n{0}" , ex.Message ) ,
 								new string[] { "Try again" , "Exit" } ,
 								0 ,
 								MessageBoxIcon.Error ,
@@ -1203,9 +1203,20 @@ namespace MiniGolf
 				case PHASE.WAIT_SAVE_GAME_OPTIONS_DATA:
 					if ( m_result.IsCompleted )
 					{
-						m_saved_game_options_data_serializer.EndSerialize( m_result );
+						try
+						{
+							m_saved_game_options_data_serializer.EndSerialize( m_result );
 
-						m_phase = m_recovery_phase;
+							m_phase = m_recovery_phase;
+						}
+						catch ( Exception ex )
+						{
+							// As when the save cannot start: Exit goes back to m_recovery_phase.
+							m_phase = PHASE.SHOW_MESSAGE;
+							m_result = Guide.BeginShowMessageBox( m_player_index , "File save error" ,
+								string.Format( "An exception occurred while saving the game options file.\n{0}" , ex.Message ) ,
+								new string[] { "Exit" } , 0 , MessageBoxIcon.Error , null , null );
+						}
 					}
 					break;
 
@@ -1367,8 +1378,9 @@ namespace MiniGolf
 				case PHASE.WAIT_LOAD_GAME_DATA:
 					if ( m_result.IsCompleted )
 					{
-						m_playScreen.EndLoadContent( m_result );
+						// Normal again first, so a throw from EndLoadContent does not leave it at Lowest.
 						Thread.CurrentThread.Priority = ThreadPriority.Normal;
+						m_playScreen.EndLoadContent( m_result );
 
 						m_activeScreen.Exit();
 						m_activeScreen = m_playScreen;
@@ -1465,7 +1477,7 @@ namespace MiniGolf
 							m_result = Guide.BeginShowMessageBox(
 								m_player_index ,
 								"File save error" ,
-								string.Format( "An exception occurred while saving the game options file.\n{0}" , ex.Message ) ,
+								string.Format( "An exception occurred while saving the game file.\n{0}" , ex.Message ) ,
 								new string[] { "Try again" , "Exit" } ,
 								0 ,
 								MessageBoxIcon.Error ,
@@ -1481,9 +1493,21 @@ namespace MiniGolf
 				case PHASE.WAIT_SAVE_PLAYER_DATA:
 					if ( m_result.IsCompleted )
 					{
-						m_saved_game_data_serializer.EndSerialize( m_result );
+						try
+						{
+							m_saved_game_data_serializer.EndSerialize( m_result );
 
-						m_phase = PHASE.UNLOAD_GAME_DATA;
+							m_phase = PHASE.UNLOAD_GAME_DATA;
+						}
+						catch ( Exception ex )
+						{
+							// The player is told the progress was not saved; Exit goes on to
+							// m_recovery_phase, the next stage or stage select.
+							m_phase = PHASE.SHOW_MESSAGE;
+							m_result = Guide.BeginShowMessageBox( m_player_index , "File save error" ,
+								string.Format( "An exception occurred while saving the game file.\n{0}" , ex.Message ) ,
+								new string[] { "Exit" } , 0 , MessageBoxIcon.Error , null , null );
+						}
 					}
 					break;
 

@@ -244,6 +244,7 @@ namespace MiniGolf
 
                                         // initialize game menu
                                         m_game_select_menu.Stop();
+                                        m_game_select_menu.Dispose();
                                         // The container is kept aside so the new menu can list
                                         // saves from the same storage.
                                         StorageContainer tmpContainer = m_game_select_menu.StorageContainer;
@@ -266,10 +267,11 @@ namespace MiniGolf
                                 }
                                 catch (System.Exception e)
                                 {
-                                    // The phase stays NORMAL here, so this error box is not
-                                    // polled; input can come back before it closes.
+                                    // The error box is polled in SHOW_EXCEPTION; input comes back
+                                    // once it closes.
                                     m_result = Guide.BeginShowMessageBox(m_playerIndex, "File deletion error",
                                         String.Format("An exception occurred while deleting the saved game file.\n{0}", e.Message), new string[] { "Exit" }, 0, MessageBoxIcon.Error, null, null);
+                                    m_pagePhase = MiniGolfGameSelectScreen.PAGE_PHASE.SHOW_EXCEPTION;
                                 }
                             }
                         }

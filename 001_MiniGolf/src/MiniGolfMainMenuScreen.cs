@@ -208,9 +208,9 @@ namespace MiniGolf
 
         private void m_quit_button_Selected(object sender, EventArgs e)
         {
-            // Quit is accepted only in ENTERING_END, a narrower set of phases than accept and
-            // back.
-            if (this.m_phase != PHASE.ENTER_TRANSITION)
+            if (this.m_phase != PHASE.ENTER_TRANSITION &&
+                this.m_phase != PHASE.RUNNING &&
+                this.m_phase != PHASE.START_ENTER_TRANSITION)
                 return;
 
             this.m_pressed_button = BUTTONS.QUIT;

@@ -218,8 +218,9 @@ namespace MiniGolf
 
         private void m_quit_button_Selected(object sender, EventArgs e)
         {
-			// Quit is honoured only during these transition phases.
-			if (m_phase != PHASE.ENTER_TRANSITION && m_phase != PHASE.RUNNING && m_phase != PHASE.EXIT_TRANSITION)
+			// Quit is honoured only while the screen enters or runs, so a press during the exit
+			// cannot replace the button that started it.
+			if (m_phase != PHASE.START_ENTER_TRANSITION && m_phase != PHASE.ENTER_TRANSITION && m_phase != PHASE.RUNNING)
 			{
 				return;
 			}

@@ -266,7 +266,7 @@ namespace MiniGolf
         {
             // The button is handled only in these phases. It records which button was pressed and
             // leaves the action to OnExited, after the transition ends.
-            if (m_phase == PHASE.RUNNING || m_phase == PHASE.EXIT_TRANSITION || m_phase == PHASE.ENTER_TRANSITION)
+            if (m_phase == PHASE.RUNNING || m_phase == PHASE.START_ENTER_TRANSITION || m_phase == PHASE.ENTER_TRANSITION)
             {
                 m_pressed_button = BUTTONS.QUIT;
                 StartExitTransition();
@@ -445,7 +445,7 @@ namespace MiniGolf
 
         void m_back_button_Selected(object sender, EventArgs e)
         {
-            if (m_phase == PHASE.RUNNING || m_phase == PHASE.EXIT_TRANSITION || m_phase == PHASE.ENTER_TRANSITION)
+            if (m_phase == PHASE.RUNNING || m_phase == PHASE.START_ENTER_TRANSITION || m_phase == PHASE.ENTER_TRANSITION)
             {
                 m_pressed_button = BUTTONS.BACK;
                 StartExitTransition();
@@ -454,7 +454,7 @@ namespace MiniGolf
 
         void m_accept_button_Selected(object sender, EventArgs e)
         {
-            if (m_phase == PHASE.RUNNING || m_phase == PHASE.EXIT_TRANSITION || m_phase == PHASE.ENTER_TRANSITION)
+            if (m_phase == PHASE.RUNNING || m_phase == PHASE.START_ENTER_TRANSITION || m_phase == PHASE.ENTER_TRANSITION)
             {
                 m_pressed_button = BUTTONS.START_STAGE;
                 StartExitTransition();

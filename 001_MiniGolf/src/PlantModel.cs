@@ -41,8 +41,9 @@ namespace MiniGolf
                     // ポリゴンは両面に
                     model_mesh_ex.m_cull_mode = CullMode.None;
 
-                    // Clears only the ignore-collision tag (custom flag 2) and keeps every other flag in m_type.
-                    model_mesh_ex.m_type &= ~OBTANOR.XNA.Level.ModelMeshEx.TYPE.CUSTOM_FLAG_2;
+                    // Leaves are ignored by collisions: only the collidable flag is cleared, every
+                    // other flag in m_type stays.
+                    model_mesh_ex.m_type &= ~OBTANOR.XNA.Level.ModelMeshEx.TYPE.COLLIDABLE;
 
                     // Assigned back to the Tag, so the change holds even if ModelMeshEx is a value
                     // type.

@@ -202,9 +202,9 @@ namespace MiniGolf
             Vector3 translation;
             transform.Decompose(out scaling, out rotation, out translation);
 
-            // Energy and range scale with the product of the three scale factors divided by 3; a
-            // uniform scale of 2 gives 8 / 3, about 2.67.
-            float energy_scaling = scaling.X * scaling.Y * scaling.Z / 3.0f;
+            // Energy and range scale with the average of the three scale factors; a uniform scale
+            // of 2 gives 2.
+            float energy_scaling = (scaling.X + scaling.Y + scaling.Z) / 3.0f;
 
             if (m_lampColorAndEnergyParam != null)
             {

@@ -212,11 +212,11 @@ namespace OBTANOR.XNA.Audio
                 }
 
                 // Removal is done outside the first loop because a list cannot be changed while it
-                // is being enumerated.
+                // is being enumerated. An entry queued by Stop and again here is freed once.
                 foreach (Cue3D cue_3d in m_remove_cue_list)
                 {
-                    m_active_cue_list.Remove(cue_3d);
-                    m_free_cue_list.Add(cue_3d);
+                    if (m_active_cue_list.Remove(cue_3d))
+                        m_free_cue_list.Add(cue_3d);
                 }
                 m_remove_cue_list.Clear();
             }

@@ -64,8 +64,8 @@ namespace OBTANOR.XNA.Audio
 				if(m_music_cue != null)
 				{
 					// Asking for the music that is already playing does nothing, so the track does
-					// not restart.
-					if(m_music_cue.Name == music_cue_name)
+					// not restart; a track that has ended plays again.
+					if(m_music_cue.Name == music_cue_name && !m_music_cue.IsStopped)
 						return;
 					
 					m_music_cue.Stop(AudioStopOptions.AsAuthored);

@@ -92,11 +92,10 @@ namespace OBTANOR.XNA.Collisions
         private void InitByStep(float step_x, float step_y, float step_z, BoundingBox bounding_box, BoundingBox limits_bounding_box)
         {
             Vector3 size = bounding_box.Max - bounding_box.Min;
-            // The count is truncated, so cells cover only whole steps. Any remainder at the max
-            // side is reached only through the clamping in GetDimensionFromPosition.
-            int division_x = (int)(Math.Abs(size.X) / step_x);
-            int division_y = (int)(Math.Abs(size.Y) / step_y);
-            int division_z = (int)(Math.Abs(size.Z) / step_z);
+            // The count is rounded up, so the last cell also covers any remainder at the max side.
+            int division_x = (int)Math.Ceiling(Math.Abs(size.X) / step_x);
+            int division_y = (int)Math.Ceiling(Math.Abs(size.Y) / step_y);
+            int division_z = (int)Math.Ceiling(Math.Abs(size.Z) / step_z);
             this.Init(bounding_box, division_x, division_y, division_z, step_x, step_y, step_z, limits_bounding_box);
         }
         private void Init(BoundingBox bounding_box, int divisions_x, int divisions_y, int divisions_z, float step_x, float step_y, float step_z, BoundingBox limits_bounding_box)
@@ -162,10 +161,6 @@ namespace OBTANOR.XNA.Collisions
             return true;
         }
         /// <summary>
-        /// Sphere against the triangles of one cell. Triangles whose normal does not point along
-        /// the motion are skipped.
-        /// </summary>
-        /// <summary>
         /// Each cell holds its own copy of a triangle that spans several cells, so a stamp in one
         /// cell is not seen in the others: a triangle already in the list is not reported again.
         /// </summary>
@@ -177,6 +172,10 @@ namespace OBTANOR.XNA.Collisions
                     return true;
             return false;
         }
+        /// <summary>
+        /// Sphere against the triangles of one cell. Triangles whose normal does not point along
+        /// the motion are skipped.
+        /// </summary>
         private bool CheckCollisionBox(CollisionBox cb, BoundingSphere sphere, Vector3 delta_space, Vector3 start_pos, List<CollisionHit> collision_list,
             ref COLLISION_TYPE collisionType, Matrix transform)
         {
@@ -274,7 +273,7 @@ namespace OBTANOR.XNA.Collisions
                     )
                 {
                     CollisionHit ch;
-                    ch.m_contact_point = Vector3.Transform(closest_start_point, transform);
+                    ch.m_contact_point = Vector3.Transform(intersect_point, transform);
                     ch.m_depth = depth;
                     ch.m_triangle = Triangle.Transform(t, transform);
                     collision_list.Add(ch);

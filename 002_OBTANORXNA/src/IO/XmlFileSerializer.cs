@@ -152,6 +152,7 @@ namespace OBTANOR.XNA.IO
 		protected Thread m_serialize_async_thread;
 
 		protected T m_serialize_data;
+		protected Exception m_serialize_error;
 		protected XmlFileSerializer<T>.AsyncSerializeCaller m_serialize_caller;
 		protected delegate void AsyncSerializeCaller(T data);
 
@@ -161,8 +162,10 @@ namespace OBTANOR.XNA.IO
 			{
 				m_serialize_caller(m_serialize_data);
 			}
-			catch
+			catch (Exception e)
 			{
+				// Kept for EndSerialize, which throws it on the caller's thread.
+				m_serialize_error = e;
 			}
 			finally
 			{
@@ -206,16 +209,20 @@ namespace OBTANOR.XNA.IO
 				//
 				if (m_serialize_async_thread != null)
 					m_serialize_async_thread.Join();
+
+				if (m_serialize_error != null)
+					throw m_serialize_error;
 			}
 			finally
 			{
 				m_serialize_caller = null;
 				m_serialize_async_thread = null;
+				m_serialize_error = null;
 			}
 		}
 
 		/// <summary>
-		/// Errors are swallowed, so callers cannot tell whether the file was written.
+		/// Errors are thrown to the caller, so a failed save is not taken for a written file.
 		/// FileMode.Create truncates any existing file first.
 		/// </summary>
 		public void Serialize(T data)
@@ -227,9 +234,6 @@ namespace OBTANOR.XNA.IO
 
 				XmlSerializer serializer = new XmlSerializer(typeof(T));
 				serializer.Serialize(fs, data);
-			}
-			catch
-			{
 			}
 			finally
 			{

@@ -129,26 +129,31 @@ namespace OBTANOR.XNA.Level
         {
             m_width = width;
             m_height = height;
+            m_x_min = -width / 2;
+            m_y_min = -height / 2;
             UpdateMatrix();
         }
 
         /// <summary>
-        /// Only the extents are kept; the box stays centred on the view axis whatever x_min and
-        /// y_min are.
+        /// The box spans x_min..x_max and y_min..y_max, so it need not be centred on the view axis.
         /// </summary>
         public OrthographicCamera(float x_min, float x_max, float y_min, float y_max, float near_clip, float far_clip) : base(near_clip, far_clip)
         {
             m_width = x_max - x_min;
             m_height = y_max - y_min;
+            m_x_min = x_min;
+            m_y_min = y_min;
             UpdateMatrix();
         }
 
         protected override void UpdateProjectionMatrix()
         {
-            m_projection = Matrix.CreateOrthographic(m_width, m_height, m_near_clip, m_far_clip);
+            m_projection = Matrix.CreateOrthographicOffCenter(m_x_min, m_x_min + m_width, m_y_min, m_y_min + m_height, m_near_clip, m_far_clip);
         }
         protected float m_width;
         protected float m_height;
+        protected float m_x_min;
+        protected float m_y_min;
     }
 
     public class PerspectiveCamera : Camera

@@ -116,7 +116,10 @@ namespace OBTANOR.XNA.Level
         public virtual void Update(long totalMillisec, long elapsedMillisec, BoundingFrustum frustum)
         {
             // calc : http://msdn.microsoft.com/en-us/library/bb147243.aspx      
-            Matrix light_view = Matrix.CreateLookAt(Vector3.Zero, -this.Direction, Vector3.Up);
+            // Vector3.Up cannot be the up vector of a vertical light, as it would be parallel to
+            // the direction.
+            Vector3 up = Math.Abs(this.Direction.Y) > 0.999f ? Vector3.Forward : Vector3.Up;
+            Matrix light_view = Matrix.CreateLookAt(Vector3.Zero, -this.Direction, up);
 
             Vector3[] corners = frustum.GetCorners();
             for (int i = 0; i < corners.Length; ++i)
@@ -144,11 +147,9 @@ namespace OBTANOR.XNA.Level
                                               Matrix.Invert(light_view));
 
 
-            // Vector3.Up as up vector fails when the direction is vertical, since up and direction
-            // are then parallel.
             Matrix lightView = Matrix.CreateLookAt(lightPosition,
                                            lightPosition - this.Direction,
-                                           Vector3.Up);
+                                           up);
 
             // Create an orthographic camera for use as a shadow caster. This is 
             // the projection matrix we extracted above. the width and height of 

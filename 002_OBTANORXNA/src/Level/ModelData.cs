@@ -128,9 +128,9 @@ namespace OBTANOR.XNA.Level
 
 		public BoundingBox GetBoundingBox()
 		{
-			// Merging starts from a zero box, so the result always contains the origin. For
-			// example, a single mesh spanning x 2..4 gives x 0..4.
-			BoundingBox ret = new BoundingBox();
+			// Merging starts from an empty (inverted) box, so the result covers the meshes only. For
+			// example, a single mesh spanning x 2..4 gives x 2..4.
+			BoundingBox ret = new BoundingBox(new Vector3(float.MaxValue), new Vector3(float.MinValue));
 			foreach (ModelMesh mesh in m_model.Meshes)
 			{
 				ret = BoundingBox.CreateMerged(ret, GetMeshBoundingBox(mesh.Name, Matrix.Identity));

@@ -155,8 +155,12 @@ namespace OBTANOR.XNA.Level {
             }
             set {
                 lock( m_lock ) {
-                    m_dynamicTransform = value;
+                    // Split into the rotation and translation that SetupTransform rebuilds it from.
+                    m_dynamicTranslation = value.Translation;
+                    m_dynamicRotation = value;
+                    m_dynamicRotation.Translation = Vector3.Zero;
                     SetupTransform();
+                    UpdateBoundingBox();
                 }
             }
         }

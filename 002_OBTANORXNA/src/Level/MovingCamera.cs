@@ -281,6 +281,7 @@ namespace OBTANOR.XNA.Level
             if (elapsedMillisec <= 0L)
                 return;
 
+            m_des_angle = MathHelper.WrapAngle(m_des_angle);
             float dir = 1.0f ;
 
             if (m_des_angle > m_act_angle)
@@ -300,9 +301,10 @@ namespace OBTANOR.XNA.Level
             if ((float)Math.Abs(m_rot_speed) > ROT_SPEED)
                 m_rot_speed = ROT_SPEED * Math.Sign(m_rot_speed);
 
-            // The actual angle is not wrapped here, so it can drift outside [-pi, pi], unlike in
-            // FollowTarget.
+            // Wrapped into [-pi, pi] as in FollowTarget, so the shorter way is still taken once
+            // the angle passes the wrap.
             m_act_angle += m_rot_speed * (float)elapsedMillisec * 0.001f;
+            m_act_angle = MathHelper.WrapAngle(m_act_angle);
          
             m_facing_matrix = Matrix.CreateRotationY(m_act_angle);
             // Keeps the follow offset in step, so switching to FollowTarget does not make the

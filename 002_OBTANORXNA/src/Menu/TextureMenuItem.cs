@@ -62,25 +62,22 @@ namespace OBTANOR.XNA.Menu
             base.OnFocusChanged();
         }
         /// <summary>
-        /// The disabled texture may be the same content asset as the normal one; each reference is
-        /// nulled after disposal so a second Dispose call skips it.
+        /// The textures are the content manager's, which may hand the same asset to other items:
+        /// each reference is only nulled, and the manager releases them when it unloads.
         /// </summary>
         public override void Dispose()
         {
             base.Dispose();
             if (m_texture != null) 
             {
-                m_texture.Dispose();
                 m_texture = null;
             }
             if (m_focused_texture != null)
             {
-                m_focused_texture.Dispose();
                 m_focused_texture = null;
             }
             if (m_disabled_texture != null)
             {
-                m_disabled_texture.Dispose();
                 m_disabled_texture = null;
             }
         }

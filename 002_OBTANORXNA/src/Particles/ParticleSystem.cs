@@ -65,11 +65,13 @@ namespace OBTANOR.XNA.Particles
             // sets only its own BlendState.
             SetParticleRenderStates(device);
             
-            // Iterated without the lock, unlike Update; Add from another thread while drawing can
-            // change the list.
-            foreach (ParticleEffect particle_effect in m_active_particles_effects)
+            // Iterated under the lock, as in Update, so an Add from another thread waits.
+            lock (m_lock)
             {
-                particle_effect.Draw(totalMillisec, elapsedMillisec, device);
+                foreach (ParticleEffect particle_effect in m_active_particles_effects)
+                {
+                    particle_effect.Draw(totalMillisec, elapsedMillisec, device);
+                }
             }
 
             // always reset these states as we don't know what our 
@@ -111,9 +113,12 @@ namespace OBTANOR.XNA.Particles
 
         public void SetCamera(Matrix view, Matrix projection)
         {
-            foreach (ParticleEffect particle_effect in m_active_particles_effects)
+            lock (m_lock)
             {
-                particle_effect.SetCamera(view, projection);
+                foreach (ParticleEffect particle_effect in m_active_particles_effects)
+                {
+                    particle_effect.SetCamera(view, projection);
+                }
             }
         }
         #endregion

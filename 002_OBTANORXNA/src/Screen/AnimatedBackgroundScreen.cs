@@ -86,8 +86,6 @@ namespace OBTANOR.XNA.Screen
             m_screen_object_list.Add(m_animated_background_bitmap[0]);
             m_animated_background_bitmap[1] = new Bitmap(m_content_manager, ANIMATED_BACKGROUND_TEXTURE_NAME_1, video_rect, video_rect, Color.White);
             m_screen_object_list.Add(m_animated_background_bitmap[1]);
-
-            InitSpeeds();
         }
         public override void LoadContent()
         {
@@ -104,6 +102,8 @@ namespace OBTANOR.XNA.Screen
                 if (m_max_offset[i].Y < 0)
                     throw new NotSupportedException();
             }
+
+            InitSpeeds();
         }
         public override void Update(long totalMillisec, long elapsedMillisec)
         {
@@ -112,8 +112,8 @@ namespace OBTANOR.XNA.Screen
             UpdatePositions(totalMillisec, elapsedMillisec);
         }
         /// <summary>
-        /// Runs once per process, from the constructor before LoadContent, so m_max_offset is still
-        /// zero and the starting offsets always come out 0.
+        /// Runs once per process, at the end of LoadContent, once m_max_offset is known, so the
+        /// starting offsets fall anywhere in the drift range.
         /// </summary>
         private void InitSpeeds()
         {

@@ -84,11 +84,10 @@ namespace OBTANOR.XNA.Screen
         /// </summary>
         public override void Dispose()
         {
-            // m_texture is nulled after disposal, so a repeated Dispose skips it.
+            // The texture is the content manager's, which releases it when it unloads.
             base.Dispose();
             if (m_texture != null)
             {
-                m_texture.Dispose();
                 m_texture = null;
             }
         }

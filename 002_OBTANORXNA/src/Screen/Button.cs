@@ -96,12 +96,10 @@ namespace OBTANOR.XNA.Screen
 			base.Dispose();
 			if (m_texture != null)
 			{
-				m_texture.Dispose();
 				m_texture = null;
 			}
 			if (m_disabled_texture != null)
 			{
-				m_disabled_texture.Dispose();
 				m_disabled_texture = null;
 			}
 		}

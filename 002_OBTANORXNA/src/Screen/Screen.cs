@@ -191,7 +191,7 @@ namespace OBTANOR.XNA.Screen
 			set
 			{
                 // Skips redundant effect parameter writes; before LoadContent the value is only
-                // stored, so it is not pushed to the effect until a later change.
+                // stored, and LoadContent pushes it to the effect.
                 if (m_brightness == value) return;
 				m_brightness = value;
                 if (m_screen_effect != null)
@@ -251,6 +251,8 @@ namespace OBTANOR.XNA.Screen
                 m_shader_texture = new Texture2D(m_graphics.GraphicsDevice, m_shader_render_target.Width, m_shader_render_target.Height, false, m_shader_render_target.Format);
 
                 m_screen_effect = m_content_manager.Load<Effect>("Effects\\"+m_screen_effect_name);
+                // The brightness set before, or kept across an unload, applies to the new effect.
+                m_screen_effect.Parameters["Brightness"].SetValue(m_brightness);
                 switch (m_transition_effect_type)
                 {
                     case TRANSITION_EFFECT.NONE:

@@ -31,7 +31,7 @@ namespace OBTANOR.XNA.Screen
 		protected int m_numSteps = 10;
 
 		// if we have, whats the step value
-		protected float m_stepValue = 11.0f;
+		protected float m_stepValue = 100.0f / 9;
 
 		// the actual step (if required)
 		protected int m_actStep;
@@ -286,38 +286,32 @@ namespace OBTANOR.XNA.Screen
 		/// </summary>
 		public override void Dispose()
 		{
-			// Both disabled fields can hold the same content-manager asset as the normal ones, so
-			// more than one field may be disposed on the same texture.
+			// The textures are the content manager's, which can hand the same one to other widgets:
+			// they are only dropped here, and released when the manager unloads.
 			base.Dispose();
 
 			if (m_texture != null)
 			{
-				m_texture.Dispose();
 				m_texture = null;
 			}
 			if (m_focused_texture != null)
 			{
-				m_focused_texture.Dispose();
 				m_focused_texture = null;
 			}
 			if (m_disabled_texture != null)
 			{
-				m_disabled_texture.Dispose();
 				m_disabled_texture = null;
 			}
 			if (m_cursor_texture != null)
 			{
-				m_cursor_texture.Dispose();
 				m_cursor_texture = null;
 			}
 			if (m_focused_cursor_texture != null)
 			{
-				m_focused_cursor_texture.Dispose();
 				m_focused_cursor_texture = null;
 			}
 			if (m_disabled_cursor_texture != null)
 			{
-				m_disabled_cursor_texture.Dispose();
 				m_disabled_cursor_texture = null;
 			}
 		}

@@ -88,11 +88,12 @@ namespace OBTANOR.XNA.Screen
                                                 m_graphics.GraphicsDevice.Viewport.Height);
                 Single ratio_x = 1.0f;
                 Single ratio_y = 1.0f;
-                // A ratio stays 1 unless the texture is larger than the viewport on that axis.
+                // A ratio stays 1 unless the texture is larger than the viewport on that axis; then
+                // it shrinks the texture to the viewport, and the smaller ratio fits both axes.
                 if(m_background_texture.Width > title_safe_area.Width)
-                    ratio_x = (Single)m_background_texture.Width / (Single)title_safe_area.Width;
+                    ratio_x = (Single)title_safe_area.Width / (Single)m_background_texture.Width;
                 if(m_background_texture.Height > title_safe_area.Height)
-                    ratio_y = (Single)m_background_texture.Height / (Single)title_safe_area.Height;
+                    ratio_y = (Single)title_safe_area.Height / (Single)m_background_texture.Height;
                 Single ratio = Math.Min(ratio_x, ratio_y);
                 int new_bg_width = (int)(m_background_texture.Width * ratio);
                 int new_bg_height = (int)(m_background_texture.Height * ratio);

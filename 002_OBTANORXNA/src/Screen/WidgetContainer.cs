@@ -442,7 +442,8 @@ namespace OBTANOR.XNA.Screen
         }
 
         /// <summary>
-        /// Disposes the widget container, unloading and disposing the widgets and background texture
+        /// Disposes the widget container and its widgets; the textures are the content manager's, which
+        /// releases them when it unloads.
         /// </summary>
         public virtual void Dispose()
         {
@@ -450,10 +451,7 @@ namespace OBTANOR.XNA.Screen
             {
                 m_widgets_list[i].Dispose();
             }
-            if (m_background_texture != null)
-            {
-                m_background_texture.Dispose();
-            }
+            m_background_texture = null;
         }
 
         /// <summary>

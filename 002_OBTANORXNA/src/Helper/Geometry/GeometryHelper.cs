@@ -133,7 +133,7 @@ namespace OBTANOR.XNA.Helper.Geometry
             switch (mmp.IndexBuffer.IndexElementSize)
             {
                 case IndexElementSize.SixteenBits:
-                    short[] shortIndices = new short[mmp.PrimitiveCount * 3];
+                    ushort[] shortIndices = new ushort[mmp.PrimitiveCount * 3];
                     mmp.IndexBuffer.GetData(mmp.StartIndex * 2, shortIndices, 0, mmp.PrimitiveCount * 3);
                     for (int i = 0; i != concatinatedIndices.Length; ++i)
                     {

@@ -305,7 +305,11 @@ namespace OBTANOR.XNA.Level.Skinning
                     m_targetAnimation.Reset();
                 }
             }
+            AnimationClip playing = m_currentAnimation.m_clip;
             m_currentAnimation.Update(time);
+            // A clip that does not loop ends when its last keyframe has been played.
+            if (m_currentAnimation.m_clip == null)
+                OnAnimationEnded(playing);
 
             if (m_targetAnimation.m_clip == null)
             {

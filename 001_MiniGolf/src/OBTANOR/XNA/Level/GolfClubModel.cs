@@ -388,7 +388,7 @@ namespace OBTANOR.XNA.Level
         BoundingSphere clubSphere = gcmd.ClubSphere;
         // Probe length grows with the club angle; e.g. 0.5 rad and a stylus box 2 units tall give
         // 1 unit.
-        float elevation = (m_club_rotation + m_cog_delta_rotation) * (StylusBox.Max.Y - StylusBox.Min.Y);
+        float elevation = (m_club_rotation + m_club_delta_rotation) * (StylusBox.Max.Y - StylusBox.Min.Y);
 
         Vector3 world_translation =
           Vector3.Transform(clubSphere.Center, world_matrix);
