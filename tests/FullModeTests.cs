@@ -212,16 +212,24 @@ namespace MiniGolf.Tests
             Assert.Equal(1, (int)GameDriver.Field(m_driver.Game, "m_curr_stage_index"));
         }
 
-        [Fact]
-        public void AHoleSavesItsRecordAndLoadsTheNextStageWhosePauseMenuOpensStageSelect()
+        /// <summary>
+        /// The first slot is empty: a new game, its stage select, Earth 1 played to its score
+        /// screen. Returns the number of shots.
+        /// </summary>
+        private int NewGameEarth1HoledOut()
         {
-            // The first slot is empty: a new game, its stage select, Earth 1.
             ToSavedGames();
             m_driver.Press(Buttons.A);
             m_driver.UntilScreen<MiniGolfStageSelectScreen>("STAGE_SELECT");
             m_driver.Press(Buttons.A);
             m_driver.UntilHoleRunning("Earth 1 running after its tour");
-            int shots = m_driver.HoleOut();
+            return m_driver.HoleOut();
+        }
+
+        [Fact]
+        public void AHoleSavesItsRecordAndLoadsTheNextStageWhosePauseMenuOpensStageSelect()
+        {
+            int shots = NewGameEarth1HoledOut();
             MiniGolfScoreResumeScreen score = (MiniGolfScoreResumeScreen)m_driver.ActiveScreen;
 
             // B saves the record to the slot's file, then the next stage with no record loads.
@@ -250,12 +258,7 @@ namespace MiniGolf.Tests
         [Fact]
         public void AHoleWhoseRecordCannotBeWrittenSaysSoAndGoesOnToTheNextStage()
         {
-            ToSavedGames();
-            m_driver.Press(Buttons.A);
-            m_driver.UntilScreen<MiniGolfStageSelectScreen>("STAGE_SELECT");
-            m_driver.Press(Buttons.A);
-            m_driver.UntilHoleRunning("Earth 1 running after its tour");
-            m_driver.HoleOut();
+            NewGameEarth1HoledOut();
 
             // A folder where the slot's file goes: the save fails, the box says so; Exit goes on.
             Directory.CreateDirectory(Path.Combine(Container, "saved_game_data_0.xml"));
