@@ -18,7 +18,7 @@ namespace MiniGolf
     /// </summary>
     public class MiniGolfForcedPauseScreen : AnimatedBackgroundScreen
     {
-        public delegate void StartGameEventHandler(object sender, EventArgs e);
+        public delegate void ExitFromPauseEventHandler(object sender, EventArgs e);
         public delegate void QuitEventHandler(object sender, EventArgs e);
 
         protected const string BACKGROUND_TEXTURE_NAME = "forced_pause_background";
@@ -37,7 +37,7 @@ namespace MiniGolf
             set { m_player_index = value; }
         }
 
-        public event StartGameEventHandler ExitFromPause;
+        public event ExitFromPauseEventHandler ExitFromPause;
         public event QuitEventHandler Quit;
 
         protected Buttons QUIT_BUTTON = Buttons.Back;

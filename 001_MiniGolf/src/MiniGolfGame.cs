@@ -791,7 +791,7 @@ namespace MiniGolf
 			m_forcedPauseScreen.Game = this;
 			m_forcedPauseScreen.LoadContent();
 			m_forcedPauseScreen.Quit += new MiniGolfForcedPauseScreen.QuitEventHandler( this.OnQuit );
-			m_forcedPauseScreen.ExitFromPause += new MiniGolfForcedPauseScreen.StartGameEventHandler( this.m_forced_pause_screen_ExitFromPause );
+			m_forcedPauseScreen.ExitFromPause += new MiniGolfForcedPauseScreen.ExitFromPauseEventHandler( this.m_forced_pause_screen_ExitFromPause );
 
 			m_mainMenuScreen = new MiniGolfMainMenuScreen( Content , graphics ,
 				m_audio_manager , m_vibration_manager );
@@ -1234,7 +1234,7 @@ namespace MiniGolf
 					m_gameSelectScreen = new MiniGolfGameSelectScreen( m_game_select_screen_cm , graphics ,
 						m_audio_manager , m_vibration_manager );
 					m_gameSelectScreen.StorageContainer = m_storage_container;
-					m_gameSelectScreen.GameSelected += new MiniGolfGameSelectScreen.StartStageEventHandler( this.m_game_select_screen_GameSelected );
+					m_gameSelectScreen.GameSelected += new MiniGolfGameSelectScreen.GameSelectedEventHandler( this.m_game_select_screen_GameSelected );
 					m_gameSelectScreen.Back += new MiniGolfGameSelectScreen.BackEventHandler( this.m_game_select_screen_Back );
 					m_gameSelectScreen.Quit += new MiniGolfGameSelectScreen.QuitEventHandler( this.OnQuit );
 					m_gameSelectScreen.GameData = m_game_data;

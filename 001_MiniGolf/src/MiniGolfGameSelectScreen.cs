@@ -379,9 +379,9 @@ namespace MiniGolf
 
         #region Event handling
 
-        #region StartStageEventHandler
+        #region GameSelectedEventHandler
 
-        public event StartStageEventHandler GameSelected;
+        public event GameSelectedEventHandler GameSelected;
 
         protected virtual void OnGameSelected()
         {
@@ -389,7 +389,7 @@ namespace MiniGolf
                 GameSelected(this, new EventArgs());
         }
 
-        public delegate void StartStageEventHandler(object sender, EventArgs e);
+        public delegate void GameSelectedEventHandler(object sender, EventArgs e);
 
         #endregion
 
