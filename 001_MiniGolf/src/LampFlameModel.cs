@@ -122,7 +122,7 @@ namespace MiniGolf
 					m_cyclicParticleEffectRuntimeList.Add(cyclicParticleEffectRuntime);
 
 					// clear the type flags (don't draw this part)
-					meshEx.m_type &= ~(ModelMeshEx.TYPE)9;
+					meshEx.m_type &= ~(ModelMeshEx.TYPE.VISIBLE | ModelMeshEx.TYPE.COLLIDABLE);
 
 					mesh.Tag = meshEx;
 				}

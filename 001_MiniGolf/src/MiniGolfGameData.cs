@@ -22,11 +22,11 @@ namespace MiniGolf
                 int total = 0;
                 if (theme_list != null)
                 {
-                    foreach (MiniGolfThemeData list in theme_list)
+                    foreach (MiniGolfThemeData theme in theme_list)
                     {
-                        if (list.stage_list != null)
+                        if (theme.stage_list != null)
                         {
-                            total += list.stage_list.Count;
+                            total += theme.stage_list.Count;
                         }
                     }
                 }

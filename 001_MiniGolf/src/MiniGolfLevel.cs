@@ -1267,7 +1267,7 @@ namespace MiniGolf
 
                 distance.Normalize();
 
-                float prodLight = Microsoft.Xna.Framework.Vector2.Dot(distance, direction);
+                float prodForward = Microsoft.Xna.Framework.Vector2.Dot(distance, direction);
 
                 // Rotating the forward vector by 90° gives the screen-right axis, so prodRight is
                 // the sideways component of the hole direction.
@@ -1294,7 +1294,7 @@ namespace MiniGolf
                 // above the centre. The half flag size is subtracted so the flag is centred on its
                 // point.
                 float yPosRect =
-                    -prodLight * distanceLength + m_radarBackgroundRect.Center.Y - RADAR_FLAG_HEIGHT / 2;
+                    -prodForward * distanceLength + m_radarBackgroundRect.Center.Y - RADAR_FLAG_HEIGHT / 2;
 
                 m_radarFlagRect =
                     new Microsoft.Xna.Framework.Rectangle((int)xPosRect, (int)yPosRect, RADAR_FLAG_WIDTH, RADAR_FLAG_HEIGHT);
@@ -1920,20 +1920,18 @@ namespace MiniGolf
                 // LoadAllModels has loaded it.
                 float strengthRatio = m_shooter_trasl / SHOOTER_MAX_TRASL;
 
-                float textureHeight = m_strength_arrow_texture.Height;
-
                 m_strength_arrow_dest_rect =
                     new Microsoft.Xna.Framework.Rectangle(
                         STRENGTH_ARROW_POS_X,
                         STRENGTH_ARROW_POS_Y +
-                        (int)(float)(m_strength_arrow_texture.Height * (1 - strengthRatio)),
+                        (int)(m_strength_arrow_texture.Height * (1 - strengthRatio)),
                         m_strength_arrow_texture.Width,
-                        (int)(float)(m_strength_arrow_texture.Height * strengthRatio));
+                        (int)(m_strength_arrow_texture.Height * strengthRatio));
 
                 m_strength_arrow_src_rect = new Microsoft.Xna.Framework.Rectangle(
-                        0, (int)(float)(m_strength_arrow_texture.Height * (1 - strengthRatio)),
+                        0, (int)(m_strength_arrow_texture.Height * (1 - strengthRatio)),
                         m_strength_arrow_texture.Width,
-                        (int)(float)(m_strength_arrow_texture.Height * strengthRatio));
+                        (int)(m_strength_arrow_texture.Height * strengthRatio));
             }//lock
         }//UpdateStrengthRect
 

@@ -42,21 +42,21 @@ namespace MiniGolf
         /// All four slider bars share the same x position, width and height and differ only in y,
         /// so they form one aligned column.
         /// </summary>
-        protected readonly Rectangle MUSIC_VOLUME_SLIDER_RECT = new Rectangle(0x179,0xac,0x28a,0x37);
-        protected readonly Rectangle MUSIC_VOLUME_SLIDER_CURSOR_RECT = new Rectangle(0x290,180,360,40);
+        protected readonly Rectangle MUSIC_VOLUME_SLIDER_RECT = new Rectangle(377,172,650,55);
+        protected readonly Rectangle MUSIC_VOLUME_SLIDER_CURSOR_RECT = new Rectangle(656,180,360,40);
 
-        protected readonly Rectangle EFFECT_VOLUME_SLIDER_RECT = new Rectangle(0x179,0xf8,0x28a,0x37);
-        protected readonly Rectangle EFFECT_VOLUME_SLIDER_CURSOR_RECT = new Rectangle(0x290,0x100,360,40);
+        protected readonly Rectangle EFFECT_VOLUME_SLIDER_RECT = new Rectangle(377,248,650,55);
+        protected readonly Rectangle EFFECT_VOLUME_SLIDER_CURSOR_RECT = new Rectangle(656,256,360,40);
 
-        protected readonly Rectangle BRIGHTNESS_SLIDER_RECT = new Rectangle(0x179,0x164,0x28a,0x37);
-        protected readonly Rectangle BRIGHTNESS_SLIDER_CURSOR_RECT = new Rectangle(0x296,380,352,40);
+        protected readonly Rectangle BRIGHTNESS_SLIDER_RECT = new Rectangle(377,356,650,55);
+        protected readonly Rectangle BRIGHTNESS_SLIDER_CURSOR_RECT = new Rectangle(662,380,352,40);
 
-        protected readonly Rectangle VIBRATION_ENABLE_SLIDER_RECT = new Rectangle(0x179,0x201,0x28a,0x37);
+        protected readonly Rectangle VIBRATION_ENABLE_SLIDER_RECT = new Rectangle(377,513,650,55);
         /// <summary>
         /// The cursor for the vibration switch is narrower than the volume cursors and starts
         /// further right.
         /// </summary>
-        protected readonly Rectangle VIBRATION_ENABLE_SLIDER_CURSOR_RECT = new Rectangle(0x2c3,0x214,0x6d,0x28);
+        protected readonly Rectangle VIBRATION_ENABLE_SLIDER_CURSOR_RECT = new Rectangle(707,532,109,40);
         #endregion
 
         #region Klassenmembervariablen

@@ -16,7 +16,7 @@ using System.Text;
 
 static class Program
 {
-    // ---- The cue list: every cue name the game plays (jobs.md section 4.6). --------------------
+    // ---- The cue list: every cue name the game plays. -------------------------------------------
     // Music cues: category Music, looping (complex cue -> complex sound -> one PlayWave event with
     // loop count 255). Played by AudioManager.PlayMusic from:
     static readonly string[] MusicCues =

@@ -235,12 +235,12 @@ namespace OBTANOR.XNA.Level
       {
         collision_type = COLLISION_TYPE.FOOT;
 
-        float old_rot_y = m_cog_delta_rotation;
+        float delta_rot = m_cog_delta_rotation;
 
         GolfClubModelData gcmd = this.m_model_data as GolfClubModelData;
         // Shoes are tested at the rotation the turn would reach, not the current one.
         Matrix world_matrix = m_collision_point_xform *
-                          Matrix.CreateRotationY((m_cog_rotation + old_rot_y)) *
+                          Matrix.CreateRotationY((m_cog_rotation + delta_rot)) *
                           Matrix.CreateTranslation(this.DynamicTranslation);
 
         CollisionGrid.COLLISION_TYPE hit_type = CollisionGrid.COLLISION_TYPE.NONE;
@@ -255,7 +255,7 @@ namespace OBTANOR.XNA.Level
               {
                 // Without testBothShoe, a positive turn tests only the right shoe and a negative
                 // one only the left.
-                if (!testBothShoe && old_rot_y > 0)
+                if (!testBothShoe && delta_rot > 0)
                   continue;
 
                 shoeSphere = gcmd.ShoeLeftSphere;
@@ -263,7 +263,7 @@ namespace OBTANOR.XNA.Level
               }
             case 1:
               {
-                if (!testBothShoe && old_rot_y < 0)
+                if (!testBothShoe && delta_rot < 0)
                   continue;
 
                 shoeSphere = gcmd.ShoeRightSphere;
@@ -346,12 +346,12 @@ namespace OBTANOR.XNA.Level
         // 0.025 radians.
         lock (m_collision_rot_lock)
         {
-          m_cog_rotation += old_rot_y;
+          m_cog_rotation += delta_rot;
           m_cog_delta_rotation = 0f;
 
           base.DynamicRotation = Matrix.CreateRotationY(m_cog_rotation);
 
-          if (Math.Abs(old_rot_y) >= 0.025)
+          if (Math.Abs(delta_rot) >= 0.025)
           {
             WalkSideFast();
           }
@@ -374,7 +374,7 @@ namespace OBTANOR.XNA.Level
       {
         collision_type = COLLISION_TYPE.FOOT;
 
-        float old_rot_y = m_club_delta_rotation;
+        float delta_rot = m_club_delta_rotation;
 
         GolfClubModelData gcmd = this.m_model_data as GolfClubModelData;
         // Unlike the shoe check, this uses the current club rotation, not the rotation plus the
@@ -424,7 +424,7 @@ namespace OBTANOR.XNA.Level
         // No blocking hit: commit the swing and turn the club bone to match.
         lock (m_collision_rot_lock)
         {
-          m_club_rotation += old_rot_y;
+          m_club_rotation += delta_rot;
           m_club_delta_rotation = 0f;
 
           m_animation_player.SetOverride(m_club_bone_index,
