@@ -128,7 +128,7 @@ namespace OBTANOR.XNA.Collisions
                         BoundingBox local_box;
                         local_box.Min = m_bounding_box.Min + new Vector3(i * step_x, j * step_y, k * step_z);
                         local_box.Max = m_bounding_box.Min + new Vector3((i + 1) * step_x, (j + 1) * step_y, (k + 1) * step_z);
-                        m_grid[i, j, k] = new CollisionGrid.CollisionBox(local_box, new List<Triangle>());
+                        m_grid[i, j, k] = new CollisionBox(local_box, new List<Triangle>());
                     }
                 }
             }

@@ -68,10 +68,10 @@ namespace OBTANOR.XNA.IO
 		}
 
 		protected ThreadStart m_deserialize_async_thread_start;
-		protected XmlFileSerializer<T>.SerializerResult m_deserialize_async_result;
+		protected SerializerResult m_deserialize_async_result;
 		protected Thread m_deserialize_async_thread;
 
-		protected XmlFileSerializer<T>.AsyncDeserializeCaller m_deserialize_caller;
+		protected AsyncDeserializeCaller m_deserialize_caller;
 		protected delegate T AsyncDeserializeCaller();
 
 		protected T m_deserialized_data;
@@ -108,7 +108,7 @@ namespace OBTANOR.XNA.IO
 			//
 			// Kick off the call on a new thread.
 			//
-			m_deserialize_caller = new XmlFileSerializer<T>.AsyncDeserializeCaller(Deserialize);
+			m_deserialize_caller = new AsyncDeserializeCaller(Deserialize);
 			m_deserialize_async_thread = new Thread(m_deserialize_async_thread_start);
 			m_deserialize_async_result = new SerializerResult();
 			m_deserialize_async_thread.Start();
@@ -117,7 +117,7 @@ namespace OBTANOR.XNA.IO
 		}
 
 		/// <summary>
-		/// Waits up to 3000 ms for the thread, then aborts it; the result argument is not used.
+		/// Waits for the thread to end; the result argument is not used.
 		/// </summary>
 		public T EndDeserialize(IAsyncResult result)
 		{
@@ -137,8 +137,8 @@ namespace OBTANOR.XNA.IO
 			}
 			finally
 			{
-				// Both fields are cleared in finally, so a new Begin call is allowed even after a
-				// timeout.
+				// Both fields are cleared in finally, so a new Begin call is allowed even after an
+				// error.
 				m_deserialize_caller = null;
 				m_deserialize_async_thread = null;
 			}
@@ -148,12 +148,12 @@ namespace OBTANOR.XNA.IO
 		#region Serialize method
 
 		protected ThreadStart m_serialize_async_thread_start;
-		protected XmlFileSerializer<T>.SerializerResult m_serialize_async_result;
+		protected SerializerResult m_serialize_async_result;
 		protected Thread m_serialize_async_thread;
 
 		protected T m_serialize_data;
 		protected Exception m_serialize_error;
-		protected XmlFileSerializer<T>.AsyncSerializeCaller m_serialize_caller;
+		protected AsyncSerializeCaller m_serialize_caller;
 		protected delegate void AsyncSerializeCaller(T data);
 
 		protected void SerializeAsyncThreadProc()
@@ -188,7 +188,7 @@ namespace OBTANOR.XNA.IO
 			//
 			// Kick off the call on a new thread.
 			//
-			m_serialize_caller = new XmlFileSerializer<T>.AsyncSerializeCaller(Serialize);
+			m_serialize_caller = new AsyncSerializeCaller(Serialize);
 			m_serialize_async_thread = new Thread(m_serialize_async_thread_start);
 			m_serialize_async_result = new SerializerResult();
 			m_serialize_async_thread.Start();

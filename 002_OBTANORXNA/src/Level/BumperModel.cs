@@ -66,7 +66,7 @@ namespace OBTANOR.XNA.Level
                     {
                         // The radius grows linearly: after 1000 ms it is 0.25, and it peaks near
                         // 0.5 at 2000 ms.
-                        m_effectRadius = (float)(EFFECT_SPEED * (totalMillisec - m_effectStartTime));
+                        m_effectRadius = EFFECT_SPEED * (totalMillisec - m_effectStartTime);
                     }
                     break;
                 case EFFECT_PHASE.IDLE:

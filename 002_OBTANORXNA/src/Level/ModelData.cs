@@ -4,6 +4,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using OBTANOR.XNA.Helper.Geometry;
+using OBTANOR.XNA.Helper.Misc;
 using OBTANOR.XNA.Audio;
 using OBTANOR.XNA.Particles;
 using OBTANOR.XNA.Vibration;
@@ -51,7 +52,7 @@ namespace OBTANOR.XNA.Level
 			m_content_name = content_name;
 			m_is_collidable = is_collidable;
 			// Content names are relative to the Models folder.
-			m_model = content_manager.Load<Model>("Models\\" + content_name);
+			m_model = content_manager.Load<Model>(Defaults.MODELS_FOLDER + content_name);
             // Set the tag for each mesh.
             foreach (ModelMesh mm in m_model.Meshes)
             {

@@ -801,8 +801,7 @@ namespace OBTANOR.XNA.Level {
 
         // Aggiunge gli eventi al gestore delle particelle e a quello audio per il modello che ha colliso
         protected virtual void AddCollisionEvents( List<CollisionHit> collision_hits, long totalElapsedMillisec, long elapsedMillisec ) {
-            foreach( CollisionHit collision_hit in collision_hits ) {
-                CollisionHit hit = (CollisionHit)collision_hit;
+            foreach( CollisionHit hit in collision_hits ) {
                 ModelMeshEx mesh_ex = (ModelMeshEx)hit.m_triangle.m_model_mesh.Tag;
 
                 if (mesh_ex.m_particle_effect != null)

@@ -89,7 +89,7 @@ namespace OBTANOR.XNA.Level
 
             // New meshes are visible and collidable and use UV offset, shadow and sun direction.
             // TARGET, PLACE_HOLDER, OUT_OF_BOUNDS and the custom flags start off.
-            m_type = OBTANOR.XNA.Level.ModelMeshEx.TYPE.VISIBLE | OBTANOR.XNA.Level.ModelMeshEx.TYPE.COLLIDABLE | OBTANOR.XNA.Level.ModelMeshEx.TYPE.HAS_UV_OFFSET | OBTANOR.XNA.Level.ModelMeshEx.TYPE.HAS_SHADOW | OBTANOR.XNA.Level.ModelMeshEx.TYPE.HAS_SUN_DIRECTION;
+            m_type = TYPE.VISIBLE | TYPE.COLLIDABLE | TYPE.HAS_UV_OFFSET | TYPE.HAS_SHADOW | TYPE.HAS_SUN_DIRECTION;
 		}
 	}
 }

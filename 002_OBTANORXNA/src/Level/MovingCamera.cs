@@ -194,7 +194,7 @@ namespace OBTANOR.XNA.Level
                     dir = -1;
                 m_rot_speed = m_rot_speed_fact * dir * (m_act_angle - m_des_angle) * 1000.0f / (float)elapsedMillisec;
             }
-            if ((float)Math.Abs(m_rot_speed) > ROT_SPEED)
+            if (Math.Abs(m_rot_speed) > ROT_SPEED)
                 m_rot_speed = ROT_SPEED * Math.Sign(m_rot_speed);
 
             m_act_angle += m_rot_speed * (float)elapsedMillisec * 0.001f;
@@ -298,7 +298,7 @@ namespace OBTANOR.XNA.Level
                     dir = -1;
                 m_rot_speed = m_rot_speed_fact * dir * (m_act_angle - m_des_angle) * 1000.0f / (float)elapsedMillisec;
             }
-            if ((float)Math.Abs(m_rot_speed) > ROT_SPEED)
+            if (Math.Abs(m_rot_speed) > ROT_SPEED)
                 m_rot_speed = ROT_SPEED * Math.Sign(m_rot_speed);
 
             // Wrapped into [-pi, pi] as in FollowTarget, so the shorter way is still taken once

@@ -47,10 +47,10 @@ namespace OBTANOR.XNA.Level
 		protected void InitArrow()
 		{
 			// The model must contain a mesh named STYLUS_MESH_NAME.
-			Matrix matrix = GeometryHelper.GetAbsoluteTransform(m_model_data.Model.Meshes[STYLUS_MESH_NAME].ParentBone);
+			Matrix abs_transform = GeometryHelper.GetAbsoluteTransform(m_model_data.Model.Meshes[STYLUS_MESH_NAME].ParentBone);
 			Vector3 scale, translation;
-			Quaternion quaternion;
-			matrix.Decompose(out scale, out quaternion, out translation);
+			Quaternion rotation;
+			abs_transform.Decompose(out scale, out rotation, out translation);
 			// Length is the bounding-sphere diameter times the absolute Z scale only. For example,
 			// radius 0.5 with scale.Z 3 gives 3.0.
 			m_stylus_len = m_model_data.Model.Meshes[STYLUS_MESH_NAME].BoundingSphere.Radius * 2.0f * scale.Z;

@@ -307,8 +307,7 @@ namespace OBTANOR.XNA.Level
                 //Particles
 		        foreach (CollisionHit ch in collision_hits)
                 {
-			        CollisionHit c_h = ch;
-			        ModelMeshEx aux_model_mesh_ex = (ModelMeshEx)c_h.m_triangle.m_model_mesh.Tag;
+			        ModelMeshEx aux_model_mesh_ex = (ModelMeshEx)ch.m_triangle.m_model_mesh.Tag;
 			        if (aux_model_mesh_ex.m_particle_effect != null) {
                         int particle_per_loop = PARTICLE_PER_LOOP;
                         float v = m_v.Length();
@@ -319,11 +318,11 @@ namespace OBTANOR.XNA.Level
                             particle_per_loop = (int)(v * 0.4f * particle_per_loop);
                         }
 				        // Particles leave opposite the sliding direction at 0.3 of its speed.
-				        aux_model_mesh_ex.m_particle_effect.AddEvent(c_h.m_contact_point, -m_vt * 0.3f, particle_per_loop);
+				        aux_model_mesh_ex.m_particle_effect.AddEvent(ch.m_contact_point, -m_vt * 0.3f, particle_per_loop);
 			        }
 			        //Audio
 			        if (aux_model_mesh_ex.m_audio_effect != null) {
-				        aux_model_mesh_ex.m_audio_effect.AddEvent(c_h.m_contact_point, m_vt, m_vn);
+				        aux_model_mesh_ex.m_audio_effect.AddEvent(ch.m_contact_point, m_vt, m_vn);
 			        }
 			        //Vibration
 			        if (aux_model_mesh_ex.m_vibration_effect != null) {

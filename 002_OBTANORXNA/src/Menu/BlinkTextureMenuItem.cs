@@ -51,8 +51,8 @@ namespace OBTANOR.XNA.Menu
 
             // Pixels per millisecond for a full min-to-max sweep; with 220 and 180 over 500 ms
             // width changes 0.08 px/ms.
-            m_blink_speed_width = ((int)(m_max_delta_x) - m_min_delta_x) / DEF_BLINK_RATE_MSEC;
-            m_blink_speed_height = (float)((int)(m_max_delta_y) - m_min_delta_y) / DEF_BLINK_RATE_MSEC;
+            m_blink_speed_width = (m_max_delta_x - m_min_delta_x) / DEF_BLINK_RATE_MSEC;
+            m_blink_speed_height = ((int)(m_max_delta_y) - m_min_delta_y) / DEF_BLINK_RATE_MSEC;
 
             // Sizing from the focused texture replaces the base rectangle, so all three states
             // draw at the focused size.

@@ -3,6 +3,7 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using OBTANOR.XNA.Audio;
+using OBTANOR.XNA.Helper.Misc;
 using OBTANOR.XNA.IO;
 using OBTANOR.XNA.Screen;
 namespace OBTANOR.XNA.Menu
@@ -30,16 +31,16 @@ namespace OBTANOR.XNA.Menu
         public override void LoadContent()
         {
             base.LoadContent();
-            m_texture = m_content_manager.Load<Texture2D>("Textures\\" + m_texture_name);
-            m_focused_texture = m_content_manager.Load<Texture2D>("Textures\\" + m_focused_texture_name);
+            m_texture = m_content_manager.Load<Texture2D>(Defaults.TEXTURES_FOLDER + m_texture_name);
+            m_focused_texture = m_content_manager.Load<Texture2D>(Defaults.TEXTURES_FOLDER + m_focused_texture_name);
             // An empty disabled name falls back to the normal texture, so m_disabled_texture is
             // always loaded and Draw never gets null.
             if (m_disabled_texture_name.Length != 0)
             {
-                m_disabled_texture = m_content_manager.Load<Texture2D>("Textures\\" + m_disabled_texture_name);
+                m_disabled_texture = m_content_manager.Load<Texture2D>(Defaults.TEXTURES_FOLDER + m_disabled_texture_name);
             }
             else
-                m_disabled_texture = m_content_manager.Load<Texture2D>("Textures\\" + m_texture_name);
+                m_disabled_texture = m_content_manager.Load<Texture2D>(Defaults.TEXTURES_FOLDER + m_texture_name);
             // The draw rectangle takes the normal texture's size, so focused and disabled images
             // are stretched to it if their sizes differ.
             m_dest_rectangle = new Rectangle((int)m_position.X, (int)m_position.Y, m_texture.Width, m_texture.Height);

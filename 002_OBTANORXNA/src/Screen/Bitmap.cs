@@ -3,6 +3,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
+using OBTANOR.XNA.Helper.Misc;
 
 namespace OBTANOR.XNA.Screen
 {
@@ -108,7 +109,7 @@ namespace OBTANOR.XNA.Screen
         public override void LoadContent()
         {
             // The name is resolved under a "Textures" subfolder of the content root.
-            m_texture = m_content_manager.Load<Texture2D>("Textures\\" + m_texture_name);
+            m_texture = m_content_manager.Load<Texture2D>(Defaults.TEXTURES_FOLDER + m_texture_name);
             if (m_setRect) 
             {
                 // The position is truncated to whole pixels, and the rectangles are filled only

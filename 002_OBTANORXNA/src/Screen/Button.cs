@@ -9,6 +9,7 @@ namespace OBTANOR.XNA.Screen
 	using Microsoft.Xna.Framework.Input;
 
 	using OBTANOR.XNA.Audio;
+	using OBTANOR.XNA.Helper.Misc;
 
 	#endregion
 	/// <summary>
@@ -68,15 +69,15 @@ namespace OBTANOR.XNA.Screen
 
 		public override void LoadContent()
 		{
-			m_texture = m_content_manager.Load<Texture2D>("Textures\\" + m_texture_name);
+			m_texture = m_content_manager.Load<Texture2D>(Defaults.TEXTURES_FOLDER + m_texture_name);
 
 			// An empty disabled name reuses the normal texture.
 			if (m_disabled_texture_name.Length != 0)
 			{
-				m_disabled_texture = m_content_manager.Load<Texture2D>("Textures\\" + m_disabled_texture_name);
+				m_disabled_texture = m_content_manager.Load<Texture2D>(Defaults.TEXTURES_FOLDER + m_disabled_texture_name);
 			}
 			else
-				m_disabled_texture = m_content_manager.Load<Texture2D>("Textures\\" + m_texture_name);
+				m_disabled_texture = m_content_manager.Load<Texture2D>(Defaults.TEXTURES_FOLDER + m_texture_name);
 
 			// The draw size comes from the texture, so this rectangle is only valid after
 			// LoadContent has run.

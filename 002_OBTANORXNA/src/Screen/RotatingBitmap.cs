@@ -5,13 +5,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using OBTANOR.XNA.Audio;
-
-using OBTANOR.XNA.Menu;
-using OBTANOR.XNA.Audio;
-using Microsoft.Xna.Framework;
-
-using System;
-
 using OBTANOR.XNA.Menu;
 
 namespace OBTANOR.XNA.Screen
@@ -70,7 +63,7 @@ namespace OBTANOR.XNA.Screen
 
             // Milliseconds to seconds: at -2π rad/s, 500 ms adds -π. The angle keeps growing and
             // is not wrapped.
-            m_rotation += (float)m_rotationSpeed * (float)elapsedMillisec * 0.001f;
+            m_rotation += m_rotationSpeed * (float)elapsedMillisec * 0.001f;
         }
 
         public override void DrawSpriteBatch(long totalMillisec, long elapsedMillisec, SpriteBatch sprite_batch)

@@ -250,7 +250,7 @@ namespace OBTANOR.XNA.Screen
                 // render target's texture.
                 m_shader_texture = new Texture2D(m_graphics.GraphicsDevice, m_shader_render_target.Width, m_shader_render_target.Height, false, m_shader_render_target.Format);
 
-                m_screen_effect = m_content_manager.Load<Effect>("Effects\\"+m_screen_effect_name);
+                m_screen_effect = m_content_manager.Load<Effect>(Defaults.EFFECTS_FOLDER + m_screen_effect_name);
                 // The brightness set before, or kept across an unload, applies to the new effect.
                 m_screen_effect.Parameters["Brightness"].SetValue(m_brightness);
                 switch (m_transition_effect_type)
@@ -261,13 +261,13 @@ namespace OBTANOR.XNA.Screen
                     case TRANSITION_EFFECT.WIPE:
                         m_screen_effect_technique = m_screen_effect.Techniques["Wipe"];
                         m_wipe_textures = new Texture2D[2];
-                        m_wipe_textures[0] = m_content_manager.Load<Texture2D>("Textures\\" + m_wipe_dissolve_texture_name);
-                        m_wipe_textures[1] = m_content_manager.Load<Texture2D>("Textures\\" + m_wipe_spiral_texture_name);
+                        m_wipe_textures[0] = m_content_manager.Load<Texture2D>(Defaults.TEXTURES_FOLDER + m_wipe_dissolve_texture_name);
+                        m_wipe_textures[1] = m_content_manager.Load<Texture2D>(Defaults.TEXTURES_FOLDER + m_wipe_spiral_texture_name);
                         // An empty name means the effect keeps its own default for
                         // UseBackgroudTexture and no back texture is loaded.
                         if (m_wipe_background_texture_name != "")
                         {
-                            m_wipe_background_texture = m_content_manager.Load<Texture2D>("Textures\\" + m_wipe_background_texture_name);
+                            m_wipe_background_texture = m_content_manager.Load<Texture2D>(Defaults.TEXTURES_FOLDER + m_wipe_background_texture_name);
                             m_screen_effect.Parameters["UseBackgroudTexture"].SetValue(true);
                             m_screen_effect.Parameters["BackTexture"].SetValue(m_wipe_background_texture);
                         }

@@ -130,7 +130,7 @@ namespace OBTANOR.XNA.Screen
 				lock (this.m_lock)
 				{
 					// this will also force steps
-					float tmp = (float)((value - m_minValue) / m_stepValue);
+					float tmp = (value - m_minValue) / m_stepValue;
 					// Rounds to the nearer step; an exact tie goes to the lower step. A zero step
 					// value makes this division give infinity or NaN before the cast to int.
 					if (Math.Ceiling(tmp) - tmp < tmp - Math.Floor(tmp))
@@ -216,26 +216,26 @@ namespace OBTANOR.XNA.Screen
 
 		public override void LoadContent()
 		{
-			m_texture = m_content_manager.Load<Texture2D>("Textures\\" + m_texture_name);
-			m_focused_texture = m_content_manager.Load<Texture2D>("Textures\\" + m_focused_texture_name);
-			m_cursor_texture = m_content_manager.Load<Texture2D>("Textures\\" + m_cursor_texture_name);
-			m_focused_cursor_texture = m_content_manager.Load<Texture2D>("Textures\\" + m_focused_cursor_texture_name);
+			m_texture = m_content_manager.Load<Texture2D>(Defaults.TEXTURES_FOLDER + m_texture_name);
+			m_focused_texture = m_content_manager.Load<Texture2D>(Defaults.TEXTURES_FOLDER + m_focused_texture_name);
+			m_cursor_texture = m_content_manager.Load<Texture2D>(Defaults.TEXTURES_FOLDER + m_cursor_texture_name);
+			m_focused_cursor_texture = m_content_manager.Load<Texture2D>(Defaults.TEXTURES_FOLDER + m_focused_cursor_texture_name);
 
 			// An empty disabled name falls back to the normal texture, so the disabled state
 			// always has something to draw.
 			if (m_disabled_texture_name.Length != 0)
 			{
-				m_disabled_texture = m_content_manager.Load<Texture2D>("Textures\\" + m_disabled_texture_name);
+				m_disabled_texture = m_content_manager.Load<Texture2D>(Defaults.TEXTURES_FOLDER + m_disabled_texture_name);
 			}
 			else
-				m_disabled_texture = m_content_manager.Load<Texture2D>("Textures\\" + m_texture_name);
+				m_disabled_texture = m_content_manager.Load<Texture2D>(Defaults.TEXTURES_FOLDER + m_texture_name);
 
 			if (m_disabled_cursor_texture_name.Length != 0)
 			{
-				m_disabled_cursor_texture = m_content_manager.Load<Texture2D>("Textures\\" + m_disabled_cursor_texture_name);
+				m_disabled_cursor_texture = m_content_manager.Load<Texture2D>(Defaults.TEXTURES_FOLDER + m_disabled_cursor_texture_name);
 			}
 			else
-				m_disabled_cursor_texture = m_content_manager.Load<Texture2D>("Textures\\" + m_cursor_texture_name);
+				m_disabled_cursor_texture = m_content_manager.Load<Texture2D>(Defaults.TEXTURES_FOLDER + m_cursor_texture_name);
 
 		}
 
@@ -256,8 +256,8 @@ namespace OBTANOR.XNA.Screen
 			if (!m_enabled) return;
 
 			// slider handling
-			if ((game_pad_state.IsButtonDown(m_dec_button, 0.8f) && !prev_game_pad_state.IsButtonDown(m_dec_button, 0.8f))
-				|| (game_pad_state.IsButtonDown(m_dec_button_1, 0.8f) && !prev_game_pad_state.IsButtonDown(m_dec_button_1, 0.8f)))
+			if ((game_pad_state.IsButtonDown(m_dec_button, Defaults.GAME_PAD_DEAD_ZONE) && !prev_game_pad_state.IsButtonDown(m_dec_button, Defaults.GAME_PAD_DEAD_ZONE))
+				|| (game_pad_state.IsButtonDown(m_dec_button_1, Defaults.GAME_PAD_DEAD_ZONE) && !prev_game_pad_state.IsButtonDown(m_dec_button_1, Defaults.GAME_PAD_DEAD_ZONE)))
 			{
 				// ValueChanged and the sound still fire when the step is already at an end and
 				// does not move.
@@ -267,8 +267,8 @@ namespace OBTANOR.XNA.Screen
 				// modification event notifying
 				OnValueChanged();
 			}
-			if ((game_pad_state.IsButtonDown(m_inc_button, 0.8f) && !prev_game_pad_state.IsButtonDown(m_inc_button, 0.8f))
-				|| (game_pad_state.IsButtonDown(m_inc_button_1, 0.8f) && !prev_game_pad_state.IsButtonDown(m_inc_button_1, 0.8f)))
+			if ((game_pad_state.IsButtonDown(m_inc_button, Defaults.GAME_PAD_DEAD_ZONE) && !prev_game_pad_state.IsButtonDown(m_inc_button, Defaults.GAME_PAD_DEAD_ZONE))
+				|| (game_pad_state.IsButtonDown(m_inc_button_1, Defaults.GAME_PAD_DEAD_ZONE) && !prev_game_pad_state.IsButtonDown(m_inc_button_1, Defaults.GAME_PAD_DEAD_ZONE)))
 			{
 				ActStep++;
 				// play sound
@@ -360,13 +360,13 @@ namespace OBTANOR.XNA.Screen
 					sprite_batch.Draw(m_focused_texture, m_draw_rectangle, m_focused_color);
 					// Subtracting half the cursor width centres the cursor on the value point
 					// instead of starting it there.
-					Vector2 position = new Vector2(m_cursor_rectangle.Location.X + (float)(m_cursor_rectangle.Width * perc) - m_focused_cursor_texture.Width * 0.5f, m_cursor_rectangle.Location.Y);
+					Vector2 position = new Vector2(m_cursor_rectangle.Location.X + m_cursor_rectangle.Width * perc - m_focused_cursor_texture.Width * 0.5f, m_cursor_rectangle.Location.Y);
 					sprite_batch.Draw(m_focused_cursor_texture, position, m_color);
 				}
 				else
 				{
 					sprite_batch.Draw(m_texture, m_draw_rectangle, m_color);
-					Vector2 position = new Vector2(m_cursor_rectangle.Location.X + (float)(m_cursor_rectangle.Width * perc) - m_cursor_texture.Width * 0.5f, m_cursor_rectangle.Location.Y);
+					Vector2 position = new Vector2(m_cursor_rectangle.Location.X + m_cursor_rectangle.Width * perc - m_cursor_texture.Width * 0.5f, m_cursor_rectangle.Location.Y);
 					sprite_batch.Draw(m_cursor_texture, position, m_color);
 				}
 			}
@@ -375,7 +375,7 @@ namespace OBTANOR.XNA.Screen
 				sprite_batch.Draw(m_disabled_texture, m_draw_rectangle, m_disabled_color);
 				// The integer halving here can put the disabled cursor half a pixel off from where
 				// the other states draw it.
-				Vector2 position = new Vector2(m_cursor_rectangle.Location.X + (float)(m_cursor_rectangle.Width * perc) - m_disabled_cursor_texture.Width / 2, m_cursor_rectangle.Location.Y);
+				Vector2 position = new Vector2(m_cursor_rectangle.Location.X + m_cursor_rectangle.Width * perc - m_disabled_cursor_texture.Width / 2, m_cursor_rectangle.Location.Y);
 				sprite_batch.Draw(m_disabled_cursor_texture, position, m_color);
 			}
 		}

@@ -6,6 +6,7 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using Video = Stubs.Media.Video;
 using VideoPlayer = Stubs.Media.VideoPlayer;
+using OBTANOR.XNA.Helper.Misc;
 
 namespace OBTANOR.XNA.Screen
 {
@@ -120,7 +121,7 @@ namespace OBTANOR.XNA.Screen
 		}
 
 		public override void LoadContent() {
-			m_video = m_contentManager.Load<Video>(@"Video\" + m_videoName);
+			m_video = m_contentManager.Load<Video>(Defaults.VIDEO_FOLDER + m_videoName);
 			// The previous player is disposed so a reload does not leave one behind.
 			if(m_videoPlayer != null) {
 				m_videoPlayer.Dispose();

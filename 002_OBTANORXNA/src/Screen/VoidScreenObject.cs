@@ -3,6 +3,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework;
 using System;
+using OBTANOR.XNA.Helper.Misc;
 
 namespace OBTANOR.XNA.Screen
 {
@@ -79,7 +80,7 @@ namespace OBTANOR.XNA.Screen
             // empty and DrawSpriteBatch draws nothing.
             if(m_texture_name != "")
             {
-                m_background_texture = m_content_manager.Load<Texture2D>("Textures\\" + m_texture_name);
+                m_background_texture = m_content_manager.Load<Texture2D>(Defaults.TEXTURES_FOLDER + m_texture_name);
                 // center bg screen
                 Rectangle title_safe_area;
                 title_safe_area = new Rectangle(m_graphics.GraphicsDevice.Viewport.X,

@@ -415,14 +415,14 @@ namespace OBTANOR.XNA.Screen
         {
             // Edge-triggered: a move happens only on the frame a button goes down, so holding it
             // steps once. If up and down are pressed together, ++ then -- both run.
-            if (game_pad_state.IsButtonDown(m_down_button, 0.8f) && !prev_game_pad_state.IsButtonDown(m_down_button, 0.8f) ||
-                game_pad_state.IsButtonDown(m_down_button_1, 0.8f) && !prev_game_pad_state.IsButtonDown(m_down_button_1, 0.8f))
+            if (game_pad_state.IsButtonDown(m_down_button, Defaults.GAME_PAD_DEAD_ZONE) && !prev_game_pad_state.IsButtonDown(m_down_button, Defaults.GAME_PAD_DEAD_ZONE) ||
+                game_pad_state.IsButtonDown(m_down_button_1, Defaults.GAME_PAD_DEAD_ZONE) && !prev_game_pad_state.IsButtonDown(m_down_button_1, Defaults.GAME_PAD_DEAD_ZONE))
             {
                 ActiveWidgetIndex ++;
             }
 
-            if (game_pad_state.IsButtonDown(m_up_button, 0.8f) && !prev_game_pad_state.IsButtonDown(m_up_button, 0.8f) ||
-                game_pad_state.IsButtonDown(m_up_button_1, 0.8f) && !prev_game_pad_state.IsButtonDown(m_up_button_1, 0.8f))
+            if (game_pad_state.IsButtonDown(m_up_button, Defaults.GAME_PAD_DEAD_ZONE) && !prev_game_pad_state.IsButtonDown(m_up_button, Defaults.GAME_PAD_DEAD_ZONE) ||
+                game_pad_state.IsButtonDown(m_up_button_1, Defaults.GAME_PAD_DEAD_ZONE) && !prev_game_pad_state.IsButtonDown(m_up_button_1, Defaults.GAME_PAD_DEAD_ZONE))
             {
                 ActiveWidgetIndex --;
             }

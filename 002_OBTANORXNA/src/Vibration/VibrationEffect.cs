@@ -55,10 +55,10 @@ namespace OBTANOR.XNA.Vibration
             lock (m_lock)
             {
                 time = m_vibration_manager.TotalMillisec;
-                m_left_start_time = time + (long)(float)(m_vibration.m_left_delay_msec * duration_override);
-                m_left_end_time = m_left_start_time + (long)(float)(m_vibration.m_left_duration_msec * duration_override);
-                m_right_start_time = time + (long)(float)(m_vibration.m_right_delay_msec * duration_override);
-                m_right_end_time = m_right_start_time + (long)(float)(m_vibration.m_right_duration_msec * duration_override);
+                m_left_start_time = time + (long)(m_vibration.m_left_delay_msec * duration_override);
+                m_left_end_time = m_left_start_time + (long)(m_vibration.m_left_duration_msec * duration_override);
+                m_right_start_time = time + (long)(m_vibration.m_right_delay_msec * duration_override);
+                m_right_end_time = m_right_start_time + (long)(m_vibration.m_right_duration_msec * duration_override);
                 m_motor_override = motor_override;
 
                 m_is_active = true;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using MathHelper = OBTANOR.XNA.Helper.Math.MathHelper;
 
 namespace OBTANOR.XNA.Helper.Geometry
 {
@@ -67,9 +68,9 @@ namespace OBTANOR.XNA.Helper.Geometry
 
             // Near-zero dot means the line runs parallel to the plane; it then meets the plane
             // only if linePoint lies in it, and linePoint is returned.
-            if (System.Math.Abs(dp1) < 1.4e-44f)
+            if (System.Math.Abs(dp1) < MathHelper.FLOAT_MIN_VAL)
             {
-                if (System.Math.Abs(dp2 - p.D) < 1.4e-44f)
+                if (System.Math.Abs(dp2 - p.D) < MathHelper.FLOAT_MIN_VAL)
                 {
                     intersectPoint = linePoint;
                     return true;

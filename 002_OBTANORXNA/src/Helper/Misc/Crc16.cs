@@ -32,7 +32,7 @@ namespace OBTANOR.XNA.Helper.Misc
                 // Places the index in the high byte so the top bit is tested as in a bitwise CRC
                 // over one byte.
                 int k = i << 8;
-                ushort crc = (byte)0;
+                ushort crc = 0;
 
                 for (int j = 0; j < 8; j++)
                 {
@@ -55,7 +55,7 @@ namespace OBTANOR.XNA.Helper.Misc
 
             // A fixed byte is folded in after the seed and before the data, so results differ from
             // plain CRC-CCITT of the same bytes.
-            wTemp = CalcCRC((byte)CRC16_CODE, wCRC16);
+            wTemp = CalcCRC(CRC16_CODE, wCRC16);
 
             // wCount must not exceed pData.Length; zero returns the CRC of the seed and fixed byte
             // only.

@@ -135,7 +135,7 @@ namespace OBTANOR.XNA.Level.Skinning
         /// Blend length for the pending transition. StartClip resets it from BLEND_TOTAL_TIME and
         /// then shortens it as needed.
         /// </summary>
-        private long m_blendTotalTime = 300;
+        private long m_blendTotalTime = BLEND_TOTAL_TIME;
         private long m_blendCurrentTime = 0;
         private const long BLEND_TOTAL_TIME = 300;
 
@@ -182,8 +182,6 @@ namespace OBTANOR.XNA.Level.Skinning
         /// </summary>
         public bool StartClip(AnimationClip clip, bool loopBack, bool overwrite)
 		{
-            bool bRet = false;
-
             lock (m_lock)
             {
                 if (clip == null)
@@ -225,7 +223,7 @@ namespace OBTANOR.XNA.Level.Skinning
                         return false;
                     }
 
-                    if (m_blendTotalTime >= ((long)m_currentAnimation.m_clip.Duration.TotalMilliseconds - (long)m_currentAnimation.m_currentTime))
+                    if (m_blendTotalTime >= ((long)m_currentAnimation.m_clip.Duration.TotalMilliseconds - m_currentAnimation.m_currentTime))
                     {
                         // Example: a 1000 ms current clip at 900 ms leaves 100 ms, so the blend
                         // becomes 90 ms.
